@@ -1,0 +1,3 @@
+namespace BelvoVex.App.Controls;
+
+public enum SurfaceDisplay { Wireframe, Solid, Transparent }
