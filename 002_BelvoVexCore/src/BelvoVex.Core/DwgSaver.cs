@@ -19,7 +19,7 @@ public static class DwgSaver
         try
         {
             DxfWriter.Save(model, dxfTemp);
-            var document = DxfReader.Read(dxfTemp);
+            var document = ACadSharp.IO.DxfReader.Read(dxfTemp);
             using (var writer = new DwgWriter(path, document))
             {
                 writer.Write();

@@ -1,32 +1,5 @@
 namespace BelvoVex.Core.Io;
 
-/// <summary>
-/// Base type of every drawing entity: layer, colour and in-place transforms.
-/// </summary>
-public class DrawingEntity
-{
-    public string Layer { get; set; } = "0";
-
-    /// <summary>DXF ACI colour index (1–255), null = BYLAYER (0 / absent).</summary>
-    public int? Color { get; set; }
-
-    /// <summary>Deep copy of this entity (virtual → safe for derived types).</summary>
-    public virtual DrawingEntity Clone()
-        => new DrawingEntity { Layer = Layer, Color = Color };
-
-    /// <summary>Translate all coordinates by (dx, dy).</summary>
-    public virtual void Translate(double dx, double dy) { }
-
-    /// <summary>Rotate all coordinates about (cx,cy) by angle (radians).</summary>
-    public virtual void Rotate(double cx, double cy, double angle) { }
-
-    /// <summary>Scale all coordinates about (cx,cy) by factor (sizes scale too).</summary>
-    public virtual void Scale(double cx, double cy, double factor) { }
-
-    /// <summary>Shift all elevations by dz.</summary>
-    public virtual void TranslateZ(double dz) { }
-}
-
 /// <summary>A raster image placed in the drawing.</summary>
 public sealed class DrawingImage : DrawingEntity
 {
@@ -54,22 +27,6 @@ public sealed class DrawingPoint : DrawingEntity
     public override void Rotate(double cx, double cy, double a) => Position = Position.Rotated(cx, cy, a);
     public override void Scale(double cx, double cy, double f) => Position = Position.Scaled(cx, cy, f);
     public override void TranslateZ(double dz) => Position = Position.Elevated(dz);
-}
-
-public sealed class DrawingLine : DrawingEntity
-{
-    public Vertex Start { get; set; }
-    public Vertex End { get; set; }
-    public new DrawingLine Clone() => new() { Start = Start, End = End, Layer = Layer, Color = Color };
-
-    public override void Translate(double dx, double dy)
-    { Start = Start.Translated(dx, dy); End = End.Translated(dx, dy); }
-
-    public override void Rotate(double cx, double cy, double a)
-    { Start = Start.Rotated(cx, cy, a); End = End.Rotated(cx, cy, a); }
-
-    public override void Scale(double cx, double cy, double f)
-    { Start = Start.Scaled(cx, cy, f); End = End.Scaled(cx, cy, f); }
 }
 
 public sealed class DrawingPolyline : DrawingEntity
@@ -147,13 +104,6 @@ public sealed class DrawingText : DrawingEntity
     public override void Rotate(double cx, double cy, double a) => Position = Position.Rotated(cx, cy, a);
     public override void Scale(double cx, double cy, double f) { Position = Position.Scaled(cx, cy, f); Height *= f; }
     public override void TranslateZ(double dz) => Position = Position.Elevated(dz);
-}
-
-public enum DimKind
-{
-    Linear,      // P1&P2 define a distance; P3 lies on the dim line (offset point)
-    HorizontalY, // horizontal distance dY between P1 and P2 (GeoPak "Horizontal Y")
-    VerticalZ,   // height dZ between P1 and P2 (GeoPak "Vertical Z")
 }
 
 /// <summary>A measurement callout (length / horizontal / vertical) with a label.</summary>

@@ -23,7 +23,7 @@ namespace BelvoVex.Core.Model
         public DateTimeOffset Created { get; set; } = DateTimeOffset.Now;
 
         /// <summary>Set-out progress for computed/staked points.</summary>
-        public SetOutStatus Status { get; set; } = SetOutStatus.Pending;
+        public SetOutStatus Status { get; set; } = SetOutStatus.NotSet;
 
         public override string ToString() => $"{Id} ({E:F3}, {N:F3}{(Z is null ? "" : $", {Z:F3}")}) {Code}".Trim();
     }

@@ -1,0 +1,1 @@
+namespace StubDxf; internal static class Groups {}
