@@ -7,6 +7,7 @@ using System.Windows.Shapes;
 using System.Windows.Controls;
 using BelvoVex.Core;
 using BelvoVex.Core.Io;
+using DrawingImage = BelvoVex.Core.Io.DrawingImage;
 
 namespace BelvoVex.App.Controls;
 
@@ -51,9 +52,9 @@ public sealed partial class DxfView : FrameworkElement
     private double? _baseZ;
     private bool _collectingSel;
     private bool _awaitText;
-    private (Point, double?)? _identified;
+    private (Point World, double? Z)? _identified;
     private int _pointCounter;
-    private History _undo = new();
+    private readonly History _undo;
     private bool _awaitDist;
     private bool _awaitScale;
     private bool _awaitCount;
@@ -69,6 +70,239 @@ public sealed partial class DxfView : FrameworkElement
     private Action<(double minX, double minY, double maxX, double maxY)>? _plotWindowCb;
     private int _hatchStyle;
     private const string HatchLayer = "HATCH";
+
+    // Drawing, selection and visibility.
+    private DrawingModel _model = NewModel();
+    private readonly List<DrawingEntity> _sel = new();
+    private readonly HashSet<string> _hidden = new(StringComparer.OrdinalIgnoreCase);
+    private readonly HashSet<DrawingEntity> _hiddenEntities = new();
+    private readonly Dictionary<DrawingEntity, (double, double, double, double)?> _boundsCache = new();
+
+    // Active command: name, picked points and their levels, snap candidates.
+    private string _cmd = "";
+    private readonly List<Point> _pts = new();
+    private readonly List<double?> _ptsZ = new();
+    private List<(double, double, double, double, double, double)> _segs = new();
+    private List<Snap> _snaps = new();
+    private SnapMode _snapModes = SnapMode.Default;
+
+    // View: world units to DIPs, plan or 3D basis (screen right / up as world vectors).
+    private double _scale = 1.0;
+    private bool _isTop = true;
+    private string _viewName = "ABOVE";
+    private double[] _vr = { 1.0, 0, 0 };
+    private double[] _vu = { 0.0, 1, 0 };
+    private double _yaw = -Math.PI / 4, _pitch = Math.PI / 5;   // free (orbit) view angles
+    private readonly DrawingVisual _content = new();
+    private readonly DrawingVisual _overlay = new();
+
+    // Colours and styles.
+    private bool _dark = true;
+    private Brush Bg = Brushes.Black;
+    private Brush _labelBrush = Brushes.White;
+    private readonly Typeface _face = new("Segoe UI");
+    private readonly Dictionary<string, Pen> _layerPens = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, uint?> _layerColors = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, uint> _effLayerColor = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<uint, Pen> _colorPens = new();
+    private PtStyle _ptStyle = PtStyle.Cross;
+    private double _ptSize = 0.006;
+    private bool _ptScreen = true;
+    private double _dimTextH = 2.0;
+    private int _dimDecimals = 3;
+
+    /// <summary>Height given to new texts.</summary>
+    public double TextHeight { get; set; } = 2.5;
+
+    // Surfaces and hatches.
+    private readonly List<SurfSlot> _surfaces = new();
+    private int _curSurf = -1;
+    private readonly List<HatchRec> _hatches = new();
+    private double _hatchSpacing = 1.0;
+    private readonly Dictionary<uint, Brush> _surfBrushCache = new();
+    private readonly Dictionary<uint, Pen> _surfPenCache = new();
+
+    // Pens and brushes of the overlay and the markers.
+    private readonly Pen _ghostPen = FrozenDashed(Color.FromRgb(0x4F, 0xC3, 0xF7), 1);
+    private readonly Pen _measurePen = Frozen(Color.FromRgb(0xFF, 0xD5, 0x4A), 1.5);
+    private readonly Pen _snapPen = Frozen(Color.FromRgb(0x00, 0xE6, 0x76), 1.5);
+    private readonly Pen _selPen = Frozen(Color.FromRgb(0x29, 0x79, 0xFF), 2);
+    private readonly Pen _pointPen = Frozen(Color.FromRgb(0xFF, 0x8A, 0x65), 1.2);
+    private readonly Pen _areaClosePen = FrozenDashed(Color.FromRgb(0xFF, 0xD5, 0x4A), 1);
+    private readonly Pen _winPen = FrozenDashed(Color.FromRgb(0x29, 0x79, 0xFF), 1);
+    private readonly Brush _areaFill = Freeze(new SolidColorBrush(Color.FromArgb(0x40, 0xFF, 0xD5, 0x4A)));
+    private readonly Brush _winFill = Freeze(new SolidColorBrush(Color.FromArgb(0x30, 0x29, 0x79, 0xFF)));
+    private readonly Brush _gripFill = Freeze(new SolidColorBrush(Color.FromRgb(0x29, 0x79, 0xFF)));
+    private readonly Brush _selHighlight = Freeze(new SolidColorBrush(Color.FromArgb(0x50, 0x29, 0x79, 0xFF)));
+    private readonly Brush _ptFill = Freeze(new SolidColorBrush(Color.FromRgb(0xFF, 0x8A, 0x65)));
+
+    public DxfView()
+    {
+        _visuals = new VisualCollection(this) { _content, _overlay };
+        _undo = new History(CaptureState, RestoreState, FlagEdited);
+        Focusable = true;
+        ClipToBounds = true;
+        Cursor = System.Windows.Input.Cursors.Cross;
+        SetDarkBackground(true);
+        Units.Changed += () => { RenderContent(); RenderOverlay(); };
+    }
+
+    protected override int VisualChildrenCount => _visuals.Count;
+    protected override Visual GetVisualChild(int index) => _visuals[index];
+
+    private static DrawingModel NewModel()
+    {
+        var m = new DrawingModel();
+        m.Layers.Add("0");
+        return m;
+    }
+
+    /// <summary>Shows a drawing: layers and pens, its surfaces, snaps, undo cleared, zoom to fit.</summary>
+    public void LoadModel(DrawingModel model)
+    {
+        CancelInternal(keepCommand: false);
+        _model = model;
+        if (_model.Layers.Count == 0) _model.Layers.Add("0");
+        _sel.Clear(); _hidden.Clear(); _hiddenEntities.Clear(); _boundsCache.Clear(); _hatches.Clear();
+        _layerColors.Clear();
+        foreach (var kv in model.LayerColors) if (kv.Value is uint c) _layerColors[kv.Key] = c;
+        DrawLayer = _model.Layers.Contains("0") ? "0" : _model.Layers.First();
+        _bigDrawing = EntityCount > 50_000;
+        LoadSurfaces();
+        BuildLayerPens();
+        BuildSnaps();
+        _undo.Clear();
+        EditedSinceSave = false;
+        _fitted = false;
+        ZoomToFit();
+        LayersChanged?.Invoke();
+    }
+
+    private void NewDrawing()
+    {
+        LoadModel(NewModel());
+        Prompt("New drawing.");
+    }
+
+    /// <summary>After an edit: flag it, rebuild the snaps and redraw.</summary>
+    private void NotifyEdited()
+    {
+        FlagEdited();
+        BuildSnaps();
+        RenderContent();
+        RenderOverlay();
+    }
+
+    private object CaptureState() => new StateSnap(CopyModel(_model),
+        new HashSet<string>(_hidden, StringComparer.OrdinalIgnoreCase),
+        new Dictionary<string, uint?>(_layerColors, StringComparer.OrdinalIgnoreCase), DrawLayer);
+
+    private void RestoreState(object state)
+    {
+        var s = (StateSnap)state;
+        _model = CopyModel(s.Model);
+        _hidden.Clear(); _hidden.UnionWith(s.Hidden);
+        _layerColors.Clear();
+        foreach (var kv in s.LayerColors) _layerColors[kv.Key] = kv.Value;
+        DrawLayer = s.DrawLayer;
+        _sel.Clear(); _hiddenEntities.Clear(); _boundsCache.Clear();
+        SyncSurfaces();
+        BuildLayerPens();
+        BuildSnaps();
+        RenderContent();
+        RenderOverlay();
+        LayersChanged?.Invoke();
+    }
+
+    /// <summary>A deep copy of a drawing: every entity cloned; layers, layer colours and surfaces kept.</summary>
+    private static DrawingModel CopyModel(DrawingModel m)
+    {
+        var c = new DrawingModel();
+        foreach (var e in m.AllEntities()) c.Add(e.Clone());
+        c.Layers.UnionWith(m.Layers);
+        foreach (var kv in m.LayerColors) c.LayerColors[kv.Key] = kv.Value;
+        c.Surfaces.AddRange(m.Surfaces);
+        return c;
+    }
+
+    // ---------------- layers ----------------
+    /// <summary>The layer new objects are drawn on.</summary>
+    public string DrawLayer { get; set; } = "0";
+
+    public bool IsLayerVisible(string layer) => !_hidden.Contains(layer);
+
+    /// <summary>Turns a layer on or off (undoable).</summary>
+    public void SetLayerVisible(string layer, bool on)
+    {
+        if (on) _hidden.Remove(layer); else _hidden.Add(layer);
+        _undo.Push();
+        RenderContent();
+        RenderOverlay();
+    }
+
+    public void AddLayer(string layer)
+    {
+        if (string.IsNullOrWhiteSpace(layer) || !_model.Layers.Add(layer)) return;
+        BuildLayerPens();
+        _undo.Push();
+        LayersChanged?.Invoke();
+    }
+
+    /// <summary>Deletes an empty layer; a layer that holds objects is kept.</summary>
+    public bool DeleteLayer(string layer)
+    {
+        if (_model.LayerHasObjects(layer) || !_model.Layers.Remove(layer)) return false;
+        _model.LayerColors.Remove(layer);
+        _layerColors.Remove(layer);
+        _hidden.Remove(layer);
+        if (string.Equals(DrawLayer, layer, StringComparison.OrdinalIgnoreCase)) DrawLayer = "0";
+        BuildLayerPens();
+        _undo.Push();
+        LayersChanged?.Invoke();
+        return true;
+    }
+
+    // ---------------- text editor / linework levels (called from the window) ----------------
+    /// <summary>The single selected text, for the text editor.</summary>
+    public DrawingText? SelectedText => _sel.Count == 1 ? _sel[0] as DrawingText : null;
+
+    /// <summary>Applies the text editor's result to the selected text (undoable).</summary>
+    public void EditSelectedText(string value, double height, bool bold, bool italic, uint? color)
+    {
+        if (SelectedText is not { } t) return;
+        t.Value = value; t.Height = height; t.Bold = bold; t.Italic = italic; t.Color = color;
+        _undo.Push();
+        NotifyEdited();
+    }
+
+    /// <summary>Start / end level of a single selected line or polyline, else null.</summary>
+    public (double Start, double End)? SelectionLineworkLevels => _sel.Count != 1 ? null : _sel[0] switch
+    {
+        DrawingLine l => (l.Start.Z, l.End.Z),
+        DrawingPolyline { Vertices.Count: >= 2 } pl => (pl.Vertices[0].Z, pl.Vertices[^1].Z),
+        _ => ((double, double)?)null,
+    };
+
+    /// <summary>Sets the start and end level of the selected linework; polyline vertices between
+    /// take levels interpolated along the plan length (undoable).</summary>
+    public void SetSelectedLineworkLevels(double start, double end)
+    {
+        foreach (var e in _sel)
+        {
+            if (e is DrawingLine l) { l.Start = l.Start with { Z = start }; l.End = l.End with { Z = end }; }
+            if (e is not DrawingPolyline { Vertices.Count: >= 2 } pl) continue;
+            var v = pl.Vertices;
+            double total = 0, run = 0;
+            for (int i = 1; i < v.Count; i++) total += Dist(P(v[i - 1]), P(v[i]));
+            for (int i = 0; i < v.Count; i++)
+            {
+                if (i > 0) run += Dist(P(v[i - 1]), P(v[i]));
+                v[i] = v[i] with { Z = total > 0 ? start + (end - start) * run / total : start };
+            }
+        }
+        _undo.Push();
+        NotifyEdited();
+    }
 
     /// <summary>True if the layer is turned off (or the entity is hidden by isolation).</summary>
     private bool Hidden(DrawingEntity e) => _hidden.Contains(e.Layer) || _hiddenEntities.Contains(e);
@@ -293,7 +527,7 @@ public sealed partial class DxfView : FrameworkElement
         foreach (var t in _model.Texts)
         {
             if (string.IsNullOrWhiteSpace(t.Value)) continue;
-            var dx = t.Position.X - px, dy = t.Position.Y - py;
+            double dx = t.Position.X - px, dy = t.Position.Y - py;
             var d = Math.Sqrt(dx * dx + dy * dy);
             var searchR = Math.Max(t.Height * 6, 20 / Math.Max(_scale, 1e-9));
             if (d <= searchR) candidates.Add((t, d));

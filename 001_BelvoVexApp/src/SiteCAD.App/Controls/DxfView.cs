@@ -10,7 +10,6 @@ using DrawingText = BelvoVex.Core.Io.DrawingText;
 using DrawingModel = BelvoVex.Core.Io.DrawingModel;
 using Surface = BelvoVex.Core.Io.Surface;
 using Vertex = BelvoVex.Core.Io.Vertex;
-using BelvoVex.Core.Geo;
 
 namespace BelvoVex.App.Controls;
 

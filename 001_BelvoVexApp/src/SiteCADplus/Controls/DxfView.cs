@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using BelvoVex.Core.Io;
+using DrawingImage = BelvoVex.Core.Io.DrawingImage;
 
 namespace BelvoVex.App.Controls
 {

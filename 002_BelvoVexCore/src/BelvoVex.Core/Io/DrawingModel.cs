@@ -266,7 +266,7 @@ public sealed class DrawingModel
         return removed;
     }
 
-    public (double, double, double, double)? Extents()
+    public (double minX, double minY, double maxX, double maxY)? Extents()
     {
         double minX = double.MaxValue, minY = double.MaxValue, maxX = double.MinValue, maxY = double.MinValue;
         bool any = false;

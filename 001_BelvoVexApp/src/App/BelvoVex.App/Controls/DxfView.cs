@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using BelvoVex.Core.Geom;
 using BelvoVex.Core.Io;
-using D = BelvoVex.Core.Geom.Double3;
 
 namespace BelvoVex.App.Controls;
 

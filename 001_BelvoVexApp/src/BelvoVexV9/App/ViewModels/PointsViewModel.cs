@@ -90,7 +90,7 @@ public sealed class PointsViewModel : ObservableObject
 
     private void AddPoint()
     {
-        Points.Add(new SurveyPoint { Id = (Points.Count + 1).ToString(), Source = PointSource.Keypad });
+        Points.Add(new SurveyPoint { Id = (Points.Count + 1).ToString(), Source = PointSource.Manual });
         Status = "Added a blank point — edit the cells directly.";
     }
 

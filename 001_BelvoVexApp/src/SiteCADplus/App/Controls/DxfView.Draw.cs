@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using BelvoVex.Core.Io;
+using DrawingImage = BelvoVex.Core.Io.DrawingImage;
 
 namespace BelvoVex.App.Controls;
 

@@ -116,6 +116,13 @@ public partial class SheetView : UserControl
         return s;
     }
 
+    /// <summary>Walks up the visual tree from <paramref name="d"/> to the first <typeparamref name="T"/>.</summary>
+    static T FindAncestor<T>(DependencyObject d) where T : DependencyObject
+    {
+        while (d != null && d is not T) d = d is Visual ? VisualTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d);
+        return d as T;
+    }
+
     string Raw(int r, int c) => r >= 0 && r < Rows && c >= 0 && c < Cols ? _raw[r, c] ?? "" : "";
 
     /// <summary>(row, column index) of a cell — 0-based — for a DataGrid cell.</summary>
