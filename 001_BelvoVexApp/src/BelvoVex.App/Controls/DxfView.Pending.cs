@@ -11,29 +11,6 @@ namespace BelvoVex.App.Controls;
 public sealed partial class DxfView
 {
     // ===================== RENDER (issue 5) =====================
-    private Point W2S(Point w) => throw new NotImplementedException();
-    private Point W2S(double x, double y) => throw new NotImplementedException();
-    private Point S2W(Point s) => throw new NotImplementedException();
-    private static Point P(Vertex v) => throw new NotImplementedException();
-    private Point Project(Vertex v) => throw new NotImplementedException();
-    private IEnumerable<Vertex[]> Polys3D(DrawingEntity e) => throw new NotImplementedException();
-    private void Pan(double dx, double dy) => throw new NotImplementedException();
-    private void Orbit(double dx, double dy) => throw new NotImplementedException();
-    private void RecomputeFreeBasis() => throw new NotImplementedException();
-    private double MidZ() => throw new NotImplementedException();
-    public bool IsOrbitView => throw new NotImplementedException();
-    private void RenderContent() => throw new NotImplementedException();
-    private void DrawEntity(DrawingContext dc, DrawingEntity e, Pen pen, Func<Point, Point>? xf, double dip) => throw new NotImplementedException();
-    private void Prompt(string text) => throw new NotImplementedException();
-    private void Status() => throw new NotImplementedException();
-    private static class HandCursors
-    {
-        public static Cursor Open => throw new NotImplementedException();
-        public static Cursor Grab => throw new NotImplementedException();
-    }
-    private void ShowViewMenu() => throw new NotImplementedException();
-    public RenderTargetBitmap PlotBitmap(int pxW, int pxH, double minX, double minY, double maxX, double maxY, double frame, double bottomZone) => throw new NotImplementedException();
-    public RenderTargetBitmap PlotBitmap3D(int pxW, int pxH, double frame, double bottomZone) => throw new NotImplementedException();
     // ===================== end RENDER =====================
 
 
