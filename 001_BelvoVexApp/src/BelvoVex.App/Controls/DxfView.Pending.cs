@@ -38,27 +38,6 @@ public sealed partial class DxfView
 
 
     // ===================== COMMANDS (issue 6) =====================
-    private void CancelInternal(bool keepCommand = false, bool restoreLast = true) => throw new NotImplementedException();
-    private void EndCommand() => throw new NotImplementedException();
-    private void OnEnter() => throw new NotImplementedException();
-    private void HandlePoint(Point p, double? z) => throw new NotImplementedException();
-    private void HandleValue(double v) => throw new NotImplementedException();
-    private void HandleText(string text) => throw new NotImplementedException();
-    private void HandleDistance(double d) => throw new NotImplementedException();
-    private static bool ParseDistance(string s, out double metres) => throw new NotImplementedException();
-    private Point RubberFrom() => throw new NotImplementedException();
-    private double? RubberFromZ() => throw new NotImplementedException();
-    private void CommitPolyline(bool closed) => throw new NotImplementedException();
-    private void CommitRectangle(Point a, Point b) => throw new NotImplementedException();
-    private void ScaleSelection(double f) => throw new NotImplementedException();
-    private void DoDivide(int n) => throw new NotImplementedException();
-    private void DoFillet(DrawingLine a, DrawingLine b, double r) => throw new NotImplementedException();
-    private void DoErase() => throw new NotImplementedException();
-    private void DoExplode() => throw new NotImplementedException();
-    private void CopySelectionToClipboard() => throw new NotImplementedException();
-    private void StartHatch() => throw new NotImplementedException();
-    private List<(Point, Point)> GatherHatchSegments(Point p) => throw new NotImplementedException();
-    public void StartPasteImage(string path) => throw new NotImplementedException();
     // ===================== end COMMANDS =====================
 
 
