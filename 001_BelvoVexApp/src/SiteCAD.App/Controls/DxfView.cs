@@ -492,6 +492,7 @@ public sealed partial class DxfView : FrameworkElement
     public void CancelCommand()
     {
         bool wasBusy = _cmd.Length > 0 || _sel.Count > 0 || _identified != null || _gripDrag || _collectingSel;
+        CancelInternal();
         _cmd = "";
         _step = 0;
         _pts.Clear();
