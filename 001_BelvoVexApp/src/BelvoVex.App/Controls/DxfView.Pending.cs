@@ -63,25 +63,5 @@ public sealed partial class DxfView
 
 
     // ===================== SURFACES (issue 7) =====================
-    private Surface? CurTin => throw new NotImplementedException();
-    private void LoadSurfaces() => throw new NotImplementedException();
-    private void SyncSurfaces() => throw new NotImplementedException();
-    private bool HandleSurfaceClick(Point w, double? z) => throw new NotImplementedException();
-    public IReadOnlyList<string> SurfaceNames => throw new NotImplementedException();
-    public int CurrentSurface { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-    public void BuildSurface() => throw new NotImplementedException();
-    public void ToggleSurfaceVisible() => throw new NotImplementedException();
-    public void DeleteSurface() => throw new NotImplementedException();
-    public SurfaceStats? GetSurfaceStats() => throw new NotImplementedException();
-    public uint GetSurfaceColor(int i) => throw new NotImplementedException();
-    public void SetSurfaceColor(int i, uint argb) => throw new NotImplementedException();
-    public SurfaceDisplay GetSurfaceDisplay(int i) => throw new NotImplementedException();
-    public void SetSurfaceDisplay(int i, SurfaceDisplay display) => throw new NotImplementedException();
-    public void RenameSurface(int i, string name) => throw new NotImplementedException();
-    public int AddBreaklinesToSurface(int i) => throw new NotImplementedException();
-    public void RemoveSurfaceBreakline(int i, int index) => throw new NotImplementedException();
-    public IEnumerable<string> SurfaceBreaklineList(int i) => throw new NotImplementedException();
-    public void StartSurfaceAddLine(int i) => throw new NotImplementedException();
-    public void StartSurfaceDeleteLine(int i) => throw new NotImplementedException();
     // ===================== end SURFACES =====================
 }
