@@ -206,7 +206,7 @@ public sealed class CoreJobTests : IDisposable
         Assert.Equal(5, TwoLeg().GenerateSetOut(50, Array.Empty<double>()).Count); // no offsets: the centre line
     }
 
-    [Fact(Skip = "Bug: Alignment.ChainageString splits before rounding, so 999.9996 m reads \"0+1000.000\"")]
+    [Fact]
     public void Alignment_GenerateSetOut_RoundsAChainageUpToTheNextKilometre()
     {
         var pts = new Alignment(new[] { new Pos(0, 0), new Pos(0, 999.9996) }).GenerateSetOut(500, new[] { 0.0 });

@@ -114,6 +114,7 @@ public sealed class Alignment
     /// <summary>Conventional construction-drawing chainage notation: 1500 m -> "1+500.000".</summary>
     public static string ChainageString(double metres)
     {
+        metres = Math.Round(metres, 3);
         int whole = (int)Math.Floor(metres / 1000.0);
         double remainder = metres - whole * 1000.0;
         return $"{whole}+{remainder.ToString("000.000", System.Globalization.CultureInfo.InvariantCulture)}";
