@@ -231,7 +231,7 @@ public sealed partial class DxfView
     }
 
     // ---------------- prompt, status, menu, keys ----------------
-    private void Prompt(string text) => PromptChanged?.Invoke(Localization.Tr(text));
+    private void Prompt(string text) => PromptChanged?.Invoke(text);
 
     private void Status()
     {
