@@ -118,7 +118,7 @@ public sealed partial class MainWindow : Window
         _orthoBtn.Click += (_, _) => _view.Ortho = _orthoBtn.IsChecked == true;
         page.PreviewKeyDown += (_, e) =>
         {
-            if (e.Key == Key.Escape) { _view.CancelCommand(); return; }   // not handled: an open list still closes
+            if (e.Key == Key.Escape) { if (!ReferenceEquals(e.OriginalSource, _view)) _view.CancelCommand(); return; }   // the view cancels itself; not handled: an open list still closes
             if (e.Key == Key.F8) { _view.Ortho = !_view.Ortho; _orthoBtn.IsChecked = _view.Ortho; }
             else if (e.Key == Key.Enter && ReferenceEquals(e.OriginalSource, _cmdBox))
             {
