@@ -236,7 +236,7 @@ public sealed partial class DxfView
         return _surfaces[i].Breaklines.Select((bl, k) =>
         {
             double len = 0;
-            for (int j = 1; j < bl.Count; j++) len += Math.Sqrt(Math.Pow(bl[j].X - bl[j - 1].X, 2) + Math.Pow(bl[j].Y - bl[j - 1].Y, 2));
+            for (int j = 1; j < bl.Count; j++) len += Dist(P(bl[j - 1]), P(bl[j]));
             return $"Breakline {k + 1} — {bl.Count} vertices, {Units.Len(len)}";
         }).ToList();
     }
