@@ -253,8 +253,9 @@ public sealed partial class MainWindow : Window
         }
         try
         {
-            if (IsDwg(path)) DwgSaver.Save(_view.Model!, path);
-            else DxfWriter.Save(_view.Model!, path);
+            var model = _view.ModelToSave();   // dimensions as their lines and text
+            if (IsDwg(path)) DwgSaver.Save(model, path);
+            else DxfWriter.Save(model, path);
             _view.MarkSaved();
             _filePath = path;
             UpdateTitle();

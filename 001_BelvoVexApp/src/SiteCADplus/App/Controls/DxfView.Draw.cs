@@ -168,6 +168,30 @@ public sealed partial class DxfView
         return segs;
     }
 
+    /// <summary>The drawing to save: a copy in which each dimension stands as its lines and measured
+    /// text (<see cref="DimGeometry"/>), which no reader here, nor any CAD program, loses; the drawing
+    /// on screen keeps its dimensions.</summary>
+    public DrawingModel ModelToSave()
+    {
+        var m = new DrawingModel();
+        m.Layers.UnionWith(_model.Layers);
+        foreach (var (layer, c) in _model.LayerColors) m.LayerColors[layer] = c;
+        m.Surfaces.AddRange(_model.Surfaces);
+        foreach (var e in _model.AllEntities())
+        {
+            if (e is not DrawingDimension d) { m.Add(e); continue; }
+            var segs = DimGeometry(d, out var tp, out var text);
+            foreach (var s in segs)
+            {
+                var pl = new DrawingPolyline { Layer = d.Layer, Color = d.Color };
+                pl.Vertices.AddRange(s.Select(p => new Vertex(p.X, p.Y, d.P1.Z)));
+                m.Add(pl);
+            }
+            m.Add(new DrawingText { Position = new Vertex(tp.X, tp.Y, d.P1.Z), Value = text, Height = d.TextHeight, Layer = d.Layer, Color = d.Color });
+        }
+        return m;
+    }
+
     private static void AddArrow(List<Point[]> segs, Point tip, Point along, double size)
     {
         var basePt = Add(tip, Scale(along, size));
