@@ -124,11 +124,19 @@ public sealed partial class MainWindow : Window
             {
                 string text = _cmdBox.Text;
                 _cmdBox.Clear();
-                if (text.Trim().Equals("NEW", StringComparison.OrdinalIgnoreCase)) NewDrawing();   // asks to save first
+                if (!_view.CommandRunning && text.Trim().Equals("NEW", StringComparison.OrdinalIgnoreCase)) NewDrawing();   // asks to save first
                 else _view.FeedCommandText(text);
             }
             else if (e.Key == Key.Enter && ReferenceEquals(e.OriginalSource, _view)) _view.FeedEnter();
             else return;
+            e.Handled = true;
+        };
+        _view.TextInput += (_, e) =>   // typed while the drawing has the focus: into the command box, which takes the focus
+        {
+            if (e.Text.Length == 0 || char.IsControl(e.Text[0])) return;   // Esc, Enter, Backspace stay as they are
+            _cmdBox.Focus();
+            _cmdBox.AppendText(e.Text);
+            _cmdBox.CaretIndex = _cmdBox.Text.Length;
             e.Handled = true;
         };
         return page;

@@ -242,12 +242,17 @@ public sealed class PropertiesDialog : Window
                 ApplyHeight = true;
                 ChosenHeight = hv;
             }
-            if (_elev != null && double.TryParse(_elev.Text, out double ev))
+            // Elevation, position and levels apply only when their text differs from the one shown
+            // at opening: an untouched field must not flatten 3D linework or round a position.
+            if (_elev != null && _elev.Text != (currentElevation?.ToString("0.###") ?? "")
+                && double.TryParse(_elev.Text, out double ev))
             {
                 ApplyElevation = true;
                 ChosenElevation = ev;
             }
-            if (_pe != null && _pn != null && double.TryParse(_pe.Text, out double pe)
+            if (_pe != null && _pn != null
+                && (_pe.Text != pointE!.Value.ToString("0.###") || _pn.Text != pointN!.Value.ToString("0.###"))
+                && double.TryParse(_pe.Text, out double pe)
                 && double.TryParse(_pn.Text, out double pn))
             {
                 ApplyPosition = true;
@@ -261,6 +266,7 @@ public sealed class PropertiesDialog : Window
                 PointCode = _pcode?.Text ?? "";
             }
             if (_lz0 != null && _lz1 != null
+                && (_lz0.Text != startLevel!.Value.ToString("0.###") || _lz1.Text != endLevel!.Value.ToString("0.###"))
                 && double.TryParse(_lz0.Text, out double sz)
                 && double.TryParse(_lz1.Text, out double ez))
             {

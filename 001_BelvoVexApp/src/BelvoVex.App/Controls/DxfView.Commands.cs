@@ -278,7 +278,6 @@ public sealed partial class DxfView
         switch (_cmd)
         {
             case "CIRCLE" when _step == 1: CircleDone(m); return;
-            case "RECTANGLE" when _step == 1: CommitRectangle(_basePt, new Point(_basePt.X + m, _basePt.Y + m)); EndCommand(); return;
             case "OFFSET" or "EXTEND": HandleDistance(m); return;
             case "ROTATE" when _step == 1: RotateDone(v * Math.PI / 180); return;
             case "DIMALIGNED" or "DIMLINEAR" when _pts.Count == 2:

@@ -261,6 +261,7 @@ public sealed partial class DxfView
             Add(header, () => SetView(view));
         menu.Items.Add(new Separator());
         Add("Zoom fit", ZoomToFit);
+        Add("Zoom window", () => { _zoomWinMode = true; Prompt("Zoom window — drag a box to zoom to."); });
         Add("Pan mode", () => SetPanMode(true));
         menu.Items.Add(new Separator());
         Add("Hide selected", HideSelected);

@@ -266,6 +266,13 @@ public sealed partial class DxfView : FrameworkElement
     /// <summary>The single selected text, for the text editor.</summary>
     public DrawingText? SelectedText => _sel.Count == 1 ? _sel[0] as DrawingText : null;
 
+    /// <summary>Whether the selection holds any text (the text height's "Selected text" scope).</summary>
+    public bool SelectionHasText => _sel.OfType<DrawingText>().Any();
+
+    /// <summary>Whether a command takes the typed line as its input (<see cref="FeedCommandText"/>'s rule),
+    /// so that a typed NEW is text for it rather than the NEW command.</summary>
+    public bool CommandRunning => _awaitText || _cmd.Length > 0 && _cmd != "SELECT";
+
     /// <summary>Applies the text editor's result to the selected text (undoable).</summary>
     public void EditSelectedText(string value, double height, bool bold, bool italic, uint? color)
     {

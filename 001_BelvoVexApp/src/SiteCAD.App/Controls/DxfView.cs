@@ -257,7 +257,7 @@ public sealed partial class DxfView : FrameworkElement
             case "UNDO": Undo(); return;
             case "ZOOM": ZoomToFit(); Prompt("Command:"); return;
             case "PAN":
-                Prompt("Pan: middle-drag, or left-drag empty space.");
+                SetPanMode(true);
                 return;
             case "ERASE": DoErase(); return;
             case "EXPLODE": DoExplode(); return;

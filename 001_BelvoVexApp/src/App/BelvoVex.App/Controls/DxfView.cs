@@ -211,12 +211,8 @@ public sealed partial class DxfView : FrameworkElement
 
     private void ApplyHatchColour(uint argb)
     {
-        uint? old = _model.LayerColors.TryGetValue(HatchLayer, out uint? oc) ? oc : null;
         if (!_model.Layers.Contains(HatchLayer)) _model.Layers.Add(HatchLayer);
-        _model.LayerColors[HatchLayer] = argb;
-        _undo.Push(() => { _model.LayerColors[HatchLayer] = old; BuildLayerPens(); RenderContent(); });
-        BuildLayerPens();
-        RenderContent();
+        SetLayerColor(HatchLayer, argb);
     }
 
     private void RegenerateHatches(double spacing, int style)
