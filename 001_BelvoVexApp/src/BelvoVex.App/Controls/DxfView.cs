@@ -450,6 +450,7 @@ public sealed partial class DxfView : FrameworkElement
             {
                 d.TextHeight = _dimTextH; d.ArrowSize = _dimArrow; d.Decimals = _dimDecimals;
             }
+        if (applyExisting && _model.Dimensions.Count > 0) _undo.Push();
         RenderContent();
     }
     public BelvoVex.Core.Io.DrawingModel? Model => _model;

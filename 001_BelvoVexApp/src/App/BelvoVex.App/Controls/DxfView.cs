@@ -217,7 +217,9 @@ public sealed partial class DxfView : FrameworkElement
 
     private void RegenerateHatches(double spacing, int style)
     {
-        var oldLines = _model.Lines.Where(l => l.Layer == HatchLayer).Cast<DrawingEntity>().ToList();
+        // Only this session's hatch lines are regenerated; reopened hatch lines stay as they are.
+        var own = _hatches.SelectMany(h => GenerateHatchSegments(h.Boundary, h.Holes, h.Style, h.Spacing)).Select(p => (V(p.S), V(p.E))).ToHashSet();
+        var oldLines = _model.Lines.Where(l => l.Layer == HatchLayer && own.Contains((l.Start, l.End))).Cast<DrawingEntity>().ToList();
         var oldDefs = _hatches.Select(h => new HatchRec { Boundary = h.Boundary, Holes = h.Holes, Style = h.Style, Spacing = h.Spacing }).ToList();
         foreach (var l in oldLines) _model.Remove(l);
 
