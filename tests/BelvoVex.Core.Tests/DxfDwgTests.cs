@@ -54,6 +54,18 @@ public sealed class DxfDwgTests : IDisposable
     }
 
     [Fact]
+    public void DxfReader_TextReaderFallback_ExpandsNestedBlocks()
+    {
+        // Block PAIR holds two inserts of block DOT (a circle); the stray first line sends the read to the text reader.
+        var m = DxfReader.Read(Write("nested.dxf", "exported by survey kit|0|SECTION|2|BLOCKS|" +
+            "0|BLOCK|2|DOT|10|0|20|0|0|CIRCLE|8|0|10|0|20|0|40|1|0|ENDBLK|" +
+            "0|BLOCK|2|PAIR|10|0|20|0|0|INSERT|8|0|2|DOT|10|0|20|0|0|INSERT|8|0|2|DOT|10|5|20|0|0|ENDBLK|0|ENDSEC|" +
+            "0|SECTION|2|ENTITIES|0|INSERT|8|Trees|2|PAIR|10|100|20|200|0|ENDSEC|0|EOF"));
+
+        Assert.Equal([(new Vertex(100, 200), "Trees"), (new Vertex(105, 200), "Trees")], m.Circles.Select(c => (c.Center, c.Layer)));
+    }
+
+    [Fact]
     public void BinaryDxf_IsRefused()
     {
         string path = Path.Combine(_dir, "bin.dxf");

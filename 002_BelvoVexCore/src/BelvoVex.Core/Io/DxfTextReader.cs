@@ -117,9 +117,10 @@ public static class DxfTextReader
 
                 var j = hdrEnd;
                 var entities = new DrawingModel(); // reuse model as a block-local entity sink
+                // A nested INSERT explodes the blocks defined above this one.
                 while (j < pairs.Count && !(pairs[j].code == 0 && pairs[j].value == "ENDBLK"))
                 {
-                    if (pairs[j].code == 0) j = ReadEntity(pairs, j, entities);
+                    if (pairs[j].code == 0) j = pairs[j].value == "INSERT" ? ReadInsert(pairs, j, entities, blocks) : ReadEntity(pairs, j, entities);
                     else j++;
                 }
                 // Skip the ENDBLK span itself (handle/layer groups until the next entity).
