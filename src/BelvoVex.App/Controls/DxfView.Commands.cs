@@ -25,7 +25,7 @@ public sealed partial class DxfView
         _step = 0;
         _pts.Clear(); _ptsZ.Clear();
         _collectingSel = _awaitText = _awaitDist = _awaitScale = _awaitCount = _awaitFilletR = false;
-        _extendLine = _fLine1 = _fLine2 = null;
+        _extendLine = _filletLine1 = _filletLine2 = null;
         _identified = null;
         _pendingImage = null;
         _plotWindowCb = null;
@@ -227,10 +227,10 @@ public sealed partial class DxfView
             {
                 if (_awaitFilletR) { Prompt("Enter a radius (0 or more)."); break; }
                 if (HitTest(w) is not DrawingLine fl) { Prompt("FILLET — click a line."); break; }
-                if (_fLine1 == null) { _fLine1 = fl; Prompt("FILLET — click the second line."); }
-                else if (fl != _fLine1 && LineMeet(P(_fLine1.Start), P(_fLine1.End), P(fl.Start), P(fl.End), out _, out _) != null)
+                if (_filletLine1 == null) { _filletLine1 = fl; Prompt("FILLET — click the second line."); }
+                else if (fl != _filletLine1 && LineMeet(P(_filletLine1.Start), P(_filletLine1.End), P(fl.Start), P(fl.End), out _, out _) != null)
                 {
-                    _fLine2 = fl; _awaitFilletR = true;
+                    _filletLine2 = fl; _awaitFilletR = true;
                     Prompt("FILLET — radius (0 for a sharp corner):");
                 }
                 else Prompt("FILLET — click a second line that is not parallel to the first.");
@@ -256,7 +256,7 @@ public sealed partial class DxfView
                 CmdDone($"Pasted {_clip.Count} object(s).");
                 break;
             }
-            case HatchLayer:
+            case "HATCH":
                 HatchAt(w);
                 break;
             case "PLOTWIN":

@@ -88,6 +88,6 @@ public sealed partial class DxfView
         set { _snapModes = value; BuildSnaps(); RenderOverlay(); }
     }
 
-    private bool Sn(SnapMode m) => (Snaps & m) != 0;
-    private static double? Zn(double z) => z == 0 ? null : z;     // engineer snaps have no level
+    private bool SnapOn(SnapMode m) => (Snaps & m) != 0;
+    private static double? LevelOrNull(double z) => z == 0 ? null : z;     // engineer snaps have no level
 }

@@ -41,15 +41,15 @@ public sealed partial class DxfView : FrameworkElement
         var ids = new Dictionary<(long, long), int>();
         var coords = new List<Point>();
         var adj = new List<HashSet<int>>();
-        int Nid(Point cy)
+        int NodeId(Point pt)
         {
-            var k = ((long)Math.Round(cy.X * 1e6), (long)Math.Round(cy.Y * 1e6));
-            if (!ids.TryGetValue(k, out var id)) { id = coords.Count; ids[k] = id; coords.Add(cy); adj.Add(new HashSet<int>()); }
+            var k = ((long)Math.Round(pt.X * 1e6), (long)Math.Round(pt.Y * 1e6));
+            if (!ids.TryGetValue(k, out var id)) { id = coords.Count; ids[k] = id; coords.Add(pt); adj.Add(new HashSet<int>()); }
             return id;
         }
         foreach (var (a, b) in split)
         {
-            int av = Nid(a), bv = Nid(b);
+            int av = NodeId(a), bv = NodeId(b);
             if (av != bv) { adj[av].Add(bv); adj[bv].Add(av); }
         }
 
@@ -320,7 +320,7 @@ public sealed partial class DxfView : FrameworkElement
         return s;
     }
 
-    private static Point Centroid2(IReadOnlyList<Point> p)
+    private static Point MeanPoint(IReadOnlyList<Point> p)
     {
         double sx = 0, sy = 0;
         foreach (var q in p) { sx += q.X; sy += q.Y; }
@@ -357,16 +357,15 @@ public sealed partial class DxfView : FrameworkElement
 
     private static string Title(string v) => v.Length == 0 ? v : char.ToUpperInvariant(v[0]) + v.Substring(1).ToLowerInvariant();
 
-    private static BelvoVex.Core.Io.Vertex V(Point p) => new(p.X, p.Y, 0);
-    private Core.Io.Vertex Vz(Point p, double? z) => new(p.X, p.Y, z ?? PointElevation);
+    private static Vertex V(Point p) => new(p.X, p.Y, 0);
+    private Vertex Vz(Point p, double? z) => new(p.X, p.Y, z ?? PointElevation);
 
     // Surface-proposal helpers: cached Brush/Pen from ARGB ----------------
     private Brush SurfaceBrush(uint argb)
     {
         if (!_surfBrushCache.TryGetValue(argb, out var br))
         {
-            var c = FromArgb(argb);
-            br = new SolidColorBrush(c);
+            br = new SolidColorBrush(FromArgb(argb));
             br.Freeze();
             _surfBrushCache[argb] = br;
         }
@@ -443,7 +442,7 @@ public sealed partial class DxfView : FrameworkElement
     {
         if (_colorPens.TryGetValue(argb, out var cached)) return cached;
         uint drawn = Contrast(argb);
-        var p = Frozen(System.Windows.Media.Color.FromArgb((byte)(drawn >> 24), (byte)(drawn >> 16), (byte)(drawn >> 8), (byte)drawn), 1.0);
+        var p = Frozen(FromArgb(drawn), 1.0);
         _colorPens[argb] = p;
         return p;
     }

@@ -16,59 +16,59 @@ namespace BelvoVex.App.Controls
         private void BuildSnaps()
         {
             var list = new List<Snap>();
-            if (Sn(SnapMode.Node))
+            if (SnapOn(SnapMode.Node))
                 foreach (DrawingPoint pt in _model.Points)
-                    list.Add(new Snap(pt.Position.X, pt.Position.Y, Zn(pt.Position.Z), "node"));
+                    list.Add(new Snap(pt.Position.X, pt.Position.Y, LevelOrNull(pt.Position.Z), "node"));
 
             foreach (DrawingLine ln in _model.Lines)
             {
-                if (Sn(SnapMode.Endpoint))
+                if (SnapOn(SnapMode.Endpoint))
                 {
-                    list.Add(new Snap(ln.Start.X, ln.Start.Y, Zn(ln.Start.Z), "end"));
-                    list.Add(new Snap(ln.End.X, ln.End.Y, Zn(ln.End.Z), "end"));
+                    list.Add(new Snap(ln.Start.X, ln.Start.Y, LevelOrNull(ln.Start.Z), "end"));
+                    list.Add(new Snap(ln.End.X, ln.End.Y, LevelOrNull(ln.End.Z), "end"));
                 }
-                if (Sn(SnapMode.Midpoint))
+                if (SnapOn(SnapMode.Midpoint))
                     list.Add(new Snap((ln.Start.X + ln.End.X) / 2, (ln.Start.Y + ln.End.Y) / 2,
-                                      Zn((ln.Start.Z + ln.End.Z) / 2), "mid"));
+                                      LevelOrNull((ln.Start.Z + ln.End.Z) / 2), "mid"));
             }
 
             foreach (DrawingPolyline pl in _model.Polylines)
             {
-                if (Sn(SnapMode.Endpoint))
-                    foreach (Vertex v in pl.Vertices) list.Add(new Snap(v.X, v.Y, Zn(v.Z), "vertex"));
-                if (Sn(SnapMode.Midpoint))
+                if (SnapOn(SnapMode.Endpoint))
+                    foreach (Vertex v in pl.Vertices) list.Add(new Snap(v.X, v.Y, LevelOrNull(v.Z), "vertex"));
+                if (SnapOn(SnapMode.Midpoint))
                 {
                     int n = pl.Vertices.Count;
                     int segCount = pl.Closed ? n : n - 1;
                     for (int i = 0; i < segCount; i++)
                     {
                         Vertex a = pl.Vertices[i], b = pl.Vertices[(i + 1) % n];
-                        list.Add(new Snap((a.X + b.X) / 2, (a.Y + b.Y) / 2, Zn((a.Z + b.Z) / 2), "mid"));
+                        list.Add(new Snap((a.X + b.X) / 2, (a.Y + b.Y) / 2, LevelOrNull((a.Z + b.Z) / 2), "mid"));
                     }
                 }
             }
 
             foreach (DrawingCircle c in _model.Circles)
             {
-                if (Sn(SnapMode.Center))
-                    list.Add(new Snap(c.Center.X, c.Center.Y, Zn(c.Center.Z), "centre"));
-                if (Sn(SnapMode.Quadrant))
+                if (SnapOn(SnapMode.Center))
+                    list.Add(new Snap(c.Center.X, c.Center.Y, LevelOrNull(c.Center.Z), "centre"));
+                if (SnapOn(SnapMode.Quadrant))
                     foreach (var (ux, uy) in new[] { (1.0, 0.0), (-1.0, 0.0), (0.0, 1.0), (0.0, -1.0) })
-                        list.Add(new Snap(c.Center.X + ux * c.Radius, c.Center.Y + uy * c.Radius, Zn(c.Center.Z), "quad"));
+                        list.Add(new Snap(c.Center.X + ux * c.Radius, c.Center.Y + uy * c.Radius, LevelOrNull(c.Center.Z), "quad"));
             }
 
             foreach (DrawingArc arc in _model.Arcs)
-                if (Sn(SnapMode.Center))
-                    list.Add(new Snap(arc.Center.X, arc.Center.Y, Zn(arc.Center.Z), "centre"));
+                if (SnapOn(SnapMode.Center))
+                    list.Add(new Snap(arc.Center.X, arc.Center.Y, LevelOrNull(arc.Center.Z), "centre"));
 
-            if (Sn(SnapMode.GeometricCenter))
+            if (SnapOn(SnapMode.GeometricCenter))
                 foreach (DrawingPolyline pl in _model.Polylines)
                     if (pl.Closed && pl.Vertices.Count >= 3 && Centroid(pl.Vertices, out double gx, out double gy, out double gz))
-                        list.Add(new Snap(gx, gy, Zn(gz), "gcen"));
+                        list.Add(new Snap(gx, gy, LevelOrNull(gz), "gcen"));
 
             // segments for intersection / nearest / perpendicular
             _segs = new List<(double, double, double, double, double, double)>();
-            if (Sn(SnapMode.Intersection) || Sn(SnapMode.Nearest) || Sn(SnapMode.Perpendicular))
+            if (SnapOn(SnapMode.Intersection) || SnapOn(SnapMode.Nearest) || SnapOn(SnapMode.Perpendicular))
             {
                 foreach (DrawingLine ln in _model.Lines)
                     _segs.Add((ln.Start.X, ln.Start.Y, ln.Start.Z, ln.End.X, ln.End.Y, ln.End.Z));
@@ -84,12 +84,12 @@ namespace BelvoVex.App.Controls
                 }
             }
 
-            if (Sn(SnapMode.Intersection) && _segs.Count > 1 && _segs.Count <= 700)
+            if (SnapOn(SnapMode.Intersection) && _segs.Count > 1 && _segs.Count <= 700)
             {
                 for (int i = 0; i < _segs.Count; i++)
                     for (int j = i + 1; j < _segs.Count; j++)
                         if (SegSegIntersect(_segs[i], _segs[j], out double ix, out double iy, out double iz))
-                            list.Add(new Snap(ix, iy, Zn(iz), "int"));
+                            list.Add(new Snap(ix, iy, LevelOrNull(iz), "int"));
             }
             _snaps = list;
         }
@@ -148,7 +148,7 @@ namespace BelvoVex.App.Controls
             if (_hasSnap) return;
 
             // perpendicular from the command's anchor point onto a segment
-            if (Sn(SnapMode.Perpendicular) && _segs.Count > 0 && TryAnchor(out Point anchor))
+            if (SnapOn(SnapMode.Perpendicular) && _segs.Count > 0 && TryAnchor(out Point anchor))
             {
                 double bestPerp = best;
                 foreach (var sg in _segs)
@@ -164,7 +164,7 @@ namespace BelvoVex.App.Controls
                     if (d2 < bestPerp)
                     {
                         bestPerp = d2;
-                        _snap = new Snap(fx, fy, Zn(sg.Item3 + t * (sg.Item6 - sg.Item3)), "perp");
+                        _snap = new Snap(fx, fy, LevelOrNull(sg.Item3 + t * (sg.Item6 - sg.Item3)), "perp");
                         _hasSnap = true;
                     }
                 }
@@ -172,7 +172,7 @@ namespace BelvoVex.App.Controls
             }
 
             // nearest point on a segment
-            if (Sn(SnapMode.Nearest) && _segs.Count > 0)
+            if (SnapOn(SnapMode.Nearest) && _segs.Count > 0)
             {
                 double bestNear = best;
                 foreach (var sg in _segs)
@@ -188,7 +188,7 @@ namespace BelvoVex.App.Controls
                     if (d2 < bestNear)
                     {
                         bestNear = d2;
-                        _snap = new Snap(nx, ny, Zn(sg.Item3 + t * (sg.Item6 - sg.Item3)), "near");
+                        _snap = new Snap(nx, ny, LevelOrNull(sg.Item3 + t * (sg.Item6 - sg.Item3)), "near");
                         _hasSnap = true;
                     }
                 }
@@ -417,10 +417,10 @@ namespace BelvoVex.App.Controls
                 return;
             }
 
-            bool inCommand = _cmd.Length == 0 || _cmd == "SELECT";
+            bool idle = _cmd.Length == 0 || _cmd == "SELECT";
 
             // double-click on a text opens its editor
-            if (inCommand && e.ClickCount == 2)
+            if (idle && e.ClickCount == 2)
             {
                 DrawingEntity te = HitTest(_mouseWorld);
                 if (te is DrawingText)
@@ -433,13 +433,13 @@ namespace BelvoVex.App.Controls
             }
 
             // grip of the single selection → stretch it
-            if (inCommand && _sel.Count == 1)
+            if (idle && _sel.Count == 1)
             {
                 int gi = HitGrip(p);
                 if (gi >= 0) { StartGrip(_sel[0], gi); return; }
             }
 
-            if (inCommand)
+            if (idle)
             {            // idle: click-select, click-drag = window select
                 _leftDown = true; _leftDownPos = p; _draggedPan = false; _lastMouse = p;
                 CaptureMouse();
@@ -457,7 +457,7 @@ namespace BelvoVex.App.Controls
 
             // ---- picking a point for the active command (snapped + ortho-aligned) ----
             Point pt = _hasSnap ? new Point(_snap.X, _snap.Y) : ApplyOrtho(_mouseWorld);
-            HandlePoint(pt, _hasSnap ? _snap.Z : (double?)null);
+            HandlePoint(pt, _hasSnap ? _snap.Z : null);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -470,7 +470,7 @@ namespace BelvoVex.App.Controls
             {
                 double ddx = p.X - _lastMouse.X, ddy = p.Y - _lastMouse.Y;
                 _lastMouse = p;
-                if (System.Math.Abs(p.X - _v3dDownPos.X) + System.Math.Abs(p.Y - _v3dDownPos.Y) > 4) _v3dMoved = true;
+                if (Math.Abs(p.X - _v3dDownPos.X) + Math.Abs(p.Y - _v3dDownPos.Y) > 4) _v3dMoved = true;
                 if (_v3dMoved)
                 {
                     if (_freeSpin) Orbit(ddx, ddy); else Pan(ddx, ddy);
@@ -483,7 +483,7 @@ namespace BelvoVex.App.Controls
             {
                 double dxp = p.X - _lastMouse.X, dyp = p.Y - _lastMouse.Y;
                 BeginFastNav();
-                if (_isTop) Pan(dxp, dyp); else Pan(dxp, dyp);
+                Pan(dxp, dyp);
                 _lastMouse = p;
                 RenderContent(); RenderOverlay();
                 return;
@@ -524,21 +524,21 @@ namespace BelvoVex.App.Controls
             if (_view3dDrag)
             {
                 _view3dDrag = false; ReleaseMouseCapture();
-                Point slm = e.GetPosition(this);
+                Point clickPos = e.GetPosition(this);
                 if (!_v3dMoved)
                 {
                     if (_cmd.Length > 0 && _cmd != "SELECT" && !_awaitText)
                     {
                         // active command: feed the 3D pick — snapped onto the nearest node, else
                         // dropped on the ground/zero plane. Then the command reads it as usual.
-                        Point pp = Pick3DWorld(slm, out double? pz, out bool snapped);
+                        Point pp = Pick3DWorld(clickPos, out double? pz, out bool snapped);
                         HandlePoint(pp, pz);
                         if (!snapped) Prompt("(No point nearby — placed on the ground plane. Hover an existing point to snap in 3D.)");
                         RenderContent(); RenderOverlay();
                     }
                     else
                     {       // otherwise: a click = select / deselect an object
-                        DrawingEntity h = HitTest3D(slm);
+                        DrawingEntity h = HitTest3D(clickPos);
                         if (h != null) { if (!_sel.Remove(h)) _sel.Add(h); }
                         else _sel.Clear();
                         RenderContent(); RenderOverlay();
@@ -601,7 +601,7 @@ namespace BelvoVex.App.Controls
             foreach (var poly in PolysOf(e)) foreach (var p in poly) Acc(p.X, p.Y);
             if (e is DrawingPoint pt) Acc(pt.Position.X, pt.Position.Y);
             if (e is DrawingText tx) Acc(tx.Position.X, tx.Position.Y);
-            return any ? ((double, double, double, double)?)(mnx, mny, mxx, mxy) : null;
+            return any ? (mnx, mny, mxx, mxy) : null;
         }
 
         private void IdleClick()

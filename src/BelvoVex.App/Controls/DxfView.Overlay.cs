@@ -81,7 +81,7 @@ public sealed partial class DxfView
                 for (int i = 0; i < pl.Count - 1; i++) dc.DrawLine(_measurePen, W2S(pl[i]), W2S(pl[i + 1]));
                 if (pl.Count >= 3) dc.DrawLine(_areaClosePen, W2S(pl[^1]), W2S(pl[0]));
                 LabelSeg(dc, _pts[^1], cursor, dip);
-                if (pl.Count >= 3) DrawLabel(dc, W2S(Centroid2(pl)), Units.Area(PolygonArea(pl)), dip);
+                if (pl.Count >= 3) DrawLabel(dc, W2S(MeanPoint(pl)), Units.Area(PolygonArea(pl)), dip);
                 break;
             }
 

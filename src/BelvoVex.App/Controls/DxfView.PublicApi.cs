@@ -20,7 +20,7 @@ namespace BelvoVex.App.Controls;
 /// </summary>
 public sealed partial class DxfView : FrameworkElement
 {
-    #region Volume analysis — existing vs proposed (1.7.3)
+    #region Volume analysis — existing vs proposed
 
     /// <summary>
     /// Cut/fill analysis of finish (<paramref name="overlayIdx"/>) against existing
@@ -49,8 +49,7 @@ public sealed partial class DxfView : FrameworkElement
         if (width <= 0 || height <= 0) return null;
 
         // Equal-aspect grid: the X side gets gridCells cells.
-        int longSide = Math.Max(20, gridCells);
-        int nx = longSide;
+        int nx = Math.Max(20, gridCells);
         int ny = Math.Max(20, (int)Math.Round(gridCells * height / width));
         double dx = width / nx, dy = height / ny;
         double cell = dx * dy;
@@ -151,7 +150,7 @@ public sealed partial class DxfView : FrameworkElement
 
     #endregion
 
-    #region Block B — spot levels, colour, bulk text
+    #region Spot levels, colour, bulk text
 
     /// <summary>SPOT: report the surface elevation at every clicked point (Esc stops).</summary>
     public void StartSpotLevel()
@@ -165,7 +164,7 @@ public sealed partial class DxfView : FrameworkElement
         Prompt("SPOT LEVEL — click on the surface to read its level (Esc to stop).");
     }
 
-    /// <summary>D3: set the entity colour of everything selected (undoable). null = ByLayer.</summary>
+    /// <summary>Set the entity colour of everything selected (undoable). null = ByLayer.</summary>
     public void SetSelectedColor(uint? argb)
     {
         if (_sel.Count == 0) { Prompt("Select objects first, then set colour."); return; }
@@ -181,7 +180,7 @@ public sealed partial class DxfView : FrameworkElement
         Prompt($"Colour changed for {before.Count} object(s).");
     }
 
-    /// <summary>C4: change the height of every selected text (undoable in one step).</summary>
+    /// <summary>Change the height of every selected text (undoable in one step).</summary>
     public void SetSelectedTextHeight(double h)
     {
         var texts = _sel.OfType<DrawingText>().ToList();
@@ -193,7 +192,7 @@ public sealed partial class DxfView : FrameworkElement
         Prompt($"Text height set on {texts.Count} selected object(s).");
     }
 
-    /// <summary>D5/C4: set every text in the drawing to one height.</summary>
+    /// <summary>Set every text in the drawing to one height.</summary>
     public void SetAllTextHeight(double h)
     {
         var texts = _model.Texts.ToList();
@@ -345,7 +344,7 @@ public sealed partial class DxfView : FrameworkElement
                 else { _collectingSel = false; _awaitCount = true; Prompt("DIVIDE — number of segments (e.g. 4):"); }
                 break;
             case "FILLET":
-                _fLine1 = null; _fLine2 = null; _awaitFilletR = false;
+                _filletLine1 = null; _filletLine2 = null; _awaitFilletR = false;
                 Prompt("FILLET — click the first line.");
                 break;
         }
@@ -422,7 +421,7 @@ public sealed partial class DxfView : FrameworkElement
         {
             if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double r) && r >= 0)
             {
-                if (_fLine1 != null && _fLine2 != null) DoFillet(_fLine1, _fLine2, r);
+                if (_filletLine1 != null && _filletLine2 != null) DoFillet(_filletLine1, _filletLine2, r);
                 EndCommand();
                 return;
             }

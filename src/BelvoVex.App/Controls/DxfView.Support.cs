@@ -37,34 +37,34 @@ public sealed partial class DxfView : FrameworkElement
         LayersChanged?.Invoke();
     }
 
-    private static System.Windows.Media.Color FromArgb(uint a)
-        => System.Windows.Media.Color.FromArgb(
+    private static Color FromArgb(uint a)
+        => Color.FromArgb(
             (byte)(a >> 24), (byte)(a >> 16), (byte)(a >> 8), (byte)a);
 
-    private static uint ToArgb(System.Windows.Media.Color c)
+    private static uint ToArgb(Color c)
         => ((uint)c.A << 24) | ((uint)c.R << 16) | ((uint)c.G << 8) | c.B;
 
     private void BuildLayerPens()
     {
         _layerPens.Clear();
         _layerPens[""] = Frozen(_dark
-            ? System.Windows.Media.Color.FromRgb(0xD0, 0xD6, 0xDC)
-            : System.Windows.Media.Color.FromRgb(0x30, 0x30, 0x30), 1);
+            ? Color.FromRgb(0xD0, 0xD6, 0xDC)
+            : Color.FromRgb(0x30, 0x30, 0x30), 1);
         var palette = new[]
         {
-            System.Windows.Media.Color.FromRgb(0xE6, 0xE6, 0xE6),
-            System.Windows.Media.Color.FromRgb(0x4F, 0xC3, 0xF7),
-            System.Windows.Media.Color.FromRgb(0xFF, 0xD5, 0x4A),
-            System.Windows.Media.Color.FromRgb(0x81, 0xC7, 0x84),
-            System.Windows.Media.Color.FromRgb(0xE0, 0x8A, 0xD0),
-            System.Windows.Media.Color.FromRgb(0xFF, 0x8A, 0x65),
-            System.Windows.Media.Color.FromRgb(0x90, 0xCA, 0xF9),
-            System.Windows.Media.Color.FromRgb(0xEF, 0x9A, 0x9A),
-            System.Windows.Media.Color.FromRgb(0xC5, 0xE1, 0xA5)
+            Color.FromRgb(0xE6, 0xE6, 0xE6),
+            Color.FromRgb(0x4F, 0xC3, 0xF7),
+            Color.FromRgb(0xFF, 0xD5, 0x4A),
+            Color.FromRgb(0x81, 0xC7, 0x84),
+            Color.FromRgb(0xE0, 0x8A, 0xD0),
+            Color.FromRgb(0xFF, 0x8A, 0x65),
+            Color.FromRgb(0x90, 0xCA, 0xF9),
+            Color.FromRgb(0xEF, 0x9A, 0x9A),
+            Color.FromRgb(0xC5, 0xE1, 0xA5)
         };
         _effLayerColor.Clear();
         int i = 0;
-        foreach (var name in _model.Layers.OrderBy(x => x, System.StringComparer.OrdinalIgnoreCase))
+        foreach (var name in _model.Layers.OrderBy(x => x, StringComparer.OrdinalIgnoreCase))
         {
             var drawn = _layerColors.TryGetValue(name, out var t) && t is { } c
                 ? FromArgb(c)
@@ -115,7 +115,7 @@ public sealed partial class DxfView : FrameworkElement
             "ID" or "IDENTIFY" => "ID",
             "DIST" or "DI" or "MEASURE" => "MEASURE",
             "AREA" or "AA" => "AREA",
-            HatchLayer or "BHATCH" or "H" => HatchLayer,
+            "HATCH" or "BHATCH" or "H" => "HATCH",
             "ERASE" or "DELETE" or "E" => "ERASE",
             "UNDO" or "U" => "UNDO",
             "SE" or "SELECT" => "SELECT",

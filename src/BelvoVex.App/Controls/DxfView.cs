@@ -60,8 +60,8 @@ public sealed partial class DxfView : FrameworkElement
     private bool _awaitCount;
     private double _offsetDist;
     private DrawingLine? _extendLine;
-    private DrawingLine? _fLine1;
-    private DrawingLine? _fLine2;
+    private DrawingLine? _filletLine1;
+    private DrawingLine? _filletLine2;
     private bool _awaitFilletR;
     private int _extendEnd;
     private Vertex _surfEditA;
@@ -287,7 +287,7 @@ public sealed partial class DxfView : FrameworkElement
     {
         DrawingLine l => (l.Start.Z, l.End.Z),
         DrawingPolyline { Vertices.Count: >= 2 } pl => (pl.Vertices[0].Z, pl.Vertices[^1].Z),
-        _ => ((double, double)?)null,
+        _ => null,
     };
 
     /// <summary>Sets the start and end level of the selected linework; polyline vertices between
@@ -453,7 +453,7 @@ public sealed partial class DxfView : FrameworkElement
         if (applyExisting && _model.Dimensions.Count > 0) _undo.Push();
         RenderContent();
     }
-    public BelvoVex.Core.Io.DrawingModel? Model => _model;
+    public DrawingModel? Model => _model;
     /// <summary>Fires when a text label is double-clicked — the host opens the text editor.</summary>
     public event System.Action? TextEditRequested;
 
@@ -496,7 +496,7 @@ public sealed partial class DxfView : FrameworkElement
     {
         DrawingLine l => l.Start.Z,
         DrawingPoint p => p.Position.Z,
-        DrawingPolyline pl => pl.Vertices.Count > 0 ? pl.Vertices[0].Z : (double?)null,
+        DrawingPolyline pl => pl.Vertices.Count > 0 ? pl.Vertices[0].Z : null,
         DrawingCircle c => c.Center.Z,
         DrawingArc a => a.Center.Z,
         DrawingText t => t.Position.Z,
@@ -506,7 +506,7 @@ public sealed partial class DxfView : FrameworkElement
     // ---------------- selected-point info (only when exactly one POINT entity is selected) ----------------
     /// <summary>E (X) and N (Y) of the selected point, or null when the selection isn't a single point.</summary>
     public (double E, double N)? SelectionSinglePointEN =>
-        _sel.Count == 1 && _sel[0] is DrawingPoint p ? (p.Position.X, p.Position.Y) : (((double, double)?)null);
+        _sel.Count == 1 && _sel[0] is DrawingPoint p ? (p.Position.X, p.Position.Y) : null;
 
     /// <summary>Number and Code of the selected single point, or null when not exactly one point is selected.</summary>
     public (string Number, string Code)? SelectionSinglePointInfo
@@ -675,6 +675,6 @@ public sealed partial class DxfView : FrameworkElement
     public IEnumerable<(string number, double e, double n, double? z, string code, string layer)> SelectedPoints()
     {
         foreach (var p in _sel.OfType<DrawingPoint>())
-            yield return (p.Number, p.Position.X, p.Position.Y, p.Position.Z == 0 ? (double?)null : p.Position.Z, p.Code, p.Layer);
+            yield return (p.Number, p.Position.X, p.Position.Y, p.Position.Z == 0 ? null : p.Position.Z, p.Code, p.Layer);
     }
 }
