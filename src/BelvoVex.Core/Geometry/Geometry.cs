@@ -9,8 +9,8 @@ public readonly struct Bearing
     public double Radians { get; }
     public Bearing(double radians)
     {
-        double two = 2 * Math.PI;
-        radians %= two; if (radians < 0) radians += two;
+        double twoPi = 2 * Math.PI;
+        radians %= twoPi; if (radians < 0) radians += twoPi;
         Radians = radians;
     }
     public double Degrees => Radians * 180.0 / Math.PI;
