@@ -68,7 +68,7 @@ public static class DxfReader
     }
 
     private static uint Argb(AciColor c) => 0xFF000000u | ((uint)c.R << 16) | ((uint)c.G << 8) | c.B;
-    private static uint? ColOf(Ent e) => e.Color.IsByLayer ? (uint?)null : Argb(e.Color);
+    private static uint? ColOf(Ent e) => e.Color.IsByLayer ? null : Argb(e.Color);
 
     private static DrawingModel ReadWithNetDxf(string dxfPath, int entityCap, bool skipHeavyBlocks)
     {
@@ -211,7 +211,7 @@ public static class DxfReader
                 Z = dp.Position.Z == 0 ? null : dp.Position.Z,
                 Code = dp.Code ?? "",
                 Layer = dp.Layer,
-                Source = Model.PointSource.Imported
+                Source = PointSource.Imported
             });
         return pts;
     }
