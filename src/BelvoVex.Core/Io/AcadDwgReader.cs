@@ -159,8 +159,8 @@ namespace BelvoVex.Core.Io
             }
 
             if (depth >= 8) return;
-            var kids = new List<ACadSharp.Entities.Entity>();
-            try { foreach (ACadSharp.Entities.Entity c in ins.Explode()) kids.Add(c); } catch { }
+            var kids = new List<Entity>();
+            try { foreach (Entity c in ins.Explode()) kids.Add(c); } catch { }
             if (skipHeavy && kids.Count > HeavyBlockEntities)
             {
                 string note = $"Skipped a heavy block (~{kids.Count:N0}+ objects — usually a 3D model).";
