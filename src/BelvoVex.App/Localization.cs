@@ -22,7 +22,7 @@ namespace BelvoVex.App
 
         public static bool IsRightToLeft(string lang) => lang == "ur" || lang == "ar" || lang == "fa";
 
-        static readonly Dictionary<string, string[]> T = new()
+        static readonly Dictionary<string, string[]> Translations = new()
         {
             ["Drawing"] = new[]{ "Dibujo", "Zeichnung", "Чертёж", "ڈرائنگ", "رسم", "ਡਰਾਇੰਗ", "Rysunek", "Lluniad", "图形", "Dessin", "Çizim", "نقشه" },
             ["Point Manager"] = new[]{ "Gestor de puntos", "Punktmanager", "Менеджер точек", "پوائنٹ مینیجر", "مدير النقاط", "ਪੁਆਇੰਟ ਮੈਨੇਜਰ", "Menedżer punktów", "Rheolwr Pwyntiau", "点管理器", "Gestionnaire de points", "Nokta Yöneticisi", "مدیر نقاط" },
@@ -253,7 +253,7 @@ namespace BelvoVex.App
                 return Sco.TryGetValue(english, out var sco) ? sco : english;
             int idx = Array.IndexOf(Langs, Current);
             if (idx <= 0) return english;
-            if (!T.TryGetValue(english, out var row) || idx - 1 >= row.Length) return english;
+            if (!Translations.TryGetValue(english, out var row) || idx - 1 >= row.Length) return english;
             return row[idx - 1];
         }
 
@@ -269,7 +269,7 @@ namespace BelvoVex.App
             Current = Array.IndexOf(Langs, lang) >= 0 ? lang : "en";
             foreach (var kv in _orig)
             {
-                if (T.ContainsKey(kv.Value))
+                if (Translations.ContainsKey(kv.Value))
                     SetText(kv.Key, Tr(kv.Value));
             }
         }
