@@ -72,9 +72,9 @@ public static class Units
             @"^(-?\d*\.?\d+)\s*'\s*(\d*\.?\d+)?\s*""?$");
         if (m.Success)
         {
-            double f = double.Parse(m.Groups[1].Value, System.Globalization.NumberStyles.Float, Ci);
+            double f = double.Parse(m.Groups[1].Value, NumberStyles.Float, Ci);
             double inch = m.Groups[2].Success && m.Groups[2].Value.Length > 0
-                          ? double.Parse(m.Groups[2].Value, System.Globalization.NumberStyles.Float, Ci) : 0;
+                          ? double.Parse(m.Groups[2].Value, NumberStyles.Float, Ci) : 0;
             double sign = f < 0 ? -1 : 1;
             metres = sign * (Math.Abs(f) * FT + inch * IN);
             return true;
@@ -84,7 +84,7 @@ public static class Units
         var n = System.Text.RegularExpressions.Regex.Match(t,
             @"^(-?\d*\.?\d+)\s*(mm|cm|m|ft|foot|feet|in|inch|""|yd|yard|yards)?$");
         if (!n.Success) return false;
-        if (!double.TryParse(n.Groups[1].Value, System.Globalization.NumberStyles.Float, Ci, out double v)) return false;
+        if (!double.TryParse(n.Groups[1].Value, NumberStyles.Float, Ci, out double v)) return false;
         string unit = n.Groups[2].Value;
         double k = unit switch
         {
