@@ -64,7 +64,7 @@ public sealed class ThemeDialog : Window
         Owner = owner; WindowStartupLocation = WindowStartupLocation.CenterOwner;
         ResizeMode = ResizeMode.NoResize;
 
-        var root = new StackPanel { Margin = new System.Windows.Thickness(14) };
+        var root = new StackPanel { Margin = new Thickness(14) };
 
         // Drawing background: Black (dark, CAD style) or White (light, for clients /
         // print / PDF where a white background reads better).
@@ -73,22 +73,22 @@ public sealed class ThemeDialog : Window
             root.Children.Add(new TextBlock
             {
                 Text       = "Drawing background:",
-                FontWeight = System.Windows.FontWeights.SemiBold,
-                Margin     = new System.Windows.Thickness(0, 0, 0, 4),
+                FontWeight = FontWeights.SemiBold,
+                Margin     = new Thickness(0, 0, 0, 4),
             });
 
-            var bgRow = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal,
-                                         Margin = new System.Windows.Thickness(0, 0, 0, 10) };
+            var bgRow = new StackPanel { Orientation = Orientation.Horizontal,
+                                         Margin = new Thickness(0, 0, 0, 10) };
 
             // Highlight the button for the CURRENT background in bold, so the user
             // can see which surface is active rather than guessing.
-            var blackBtn = new Button { Content = "Black", Width = 90, Margin = new System.Windows.Thickness(0, 0, 8, 0) };
+            var blackBtn = new Button { Content = "Black", Width = 90, Margin = new Thickness(0, 0, 8, 0) };
             var whiteBtn = new Button { Content = "White", Width = 90 };
 
             void MarkCurrent(bool dark)
             {
-                blackBtn.FontWeight = dark ? System.Windows.FontWeights.Bold   : System.Windows.FontWeights.Normal;
-                whiteBtn.FontWeight = dark ? System.Windows.FontWeights.Normal : System.Windows.FontWeights.Bold;
+                blackBtn.FontWeight = dark ? FontWeights.Bold   : FontWeights.Normal;
+                whiteBtn.FontWeight = dark ? FontWeights.Normal : FontWeights.Bold;
             }
             MarkCurrent(currentDark);
 
@@ -103,8 +103,8 @@ public sealed class ThemeDialog : Window
         root.Children.Add(new TextBlock
         {
             Text       = "Click a theme — it applies straight away:",
-            FontWeight = System.Windows.FontWeights.SemiBold,
-            Margin     = new System.Windows.Thickness(0, 0, 0, 8),
+            FontWeight = FontWeights.SemiBold,
+            Margin     = new Thickness(0, 0, 0, 8),
         });
 
         // every row, so selecting one can clear the highlight from the others
@@ -115,34 +115,34 @@ public sealed class ThemeDialog : Window
         foreach (var t in Themes.All)
         {
             // swatch: the theme's four colours side by side
-            var swatches = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
+            var swatches = new StackPanel { Orientation = Orientation.Horizontal };
             foreach (var hex in new[] { t.Navy, t.Accent, t.Light, t.Rule })
                 swatches.Children.Add(new Border
                 {
                     Width = 20, Height = 20,
                     Background = Brush(hex),
-                    BorderBrush = System.Windows.Media.Brushes.White,
-                    BorderThickness = new System.Windows.Thickness(1),
+                    BorderBrush = Brushes.White,
+                    BorderThickness = new Thickness(1),
                 });
 
             var content = new DockPanel { LastChildFill = true };
-            DockPanel.SetDock(swatches, System.Windows.Controls.Dock.Left);
+            DockPanel.SetDock(swatches, Dock.Left);
             content.Children.Add(swatches);
             content.Children.Add(new TextBlock
             {
                 Text              = t.Name,
-                VerticalAlignment = System.Windows.VerticalAlignment.Center,
-                Margin            = new System.Windows.Thickness(12, 0, 0, 0),
+                VerticalAlignment = VerticalAlignment.Center,
+                Margin            = new Thickness(12, 0, 0, 0),
             });
 
             var row = new Border
             {
-                Background      = System.Windows.Media.Brushes.White,
+                Background      = Brushes.White,
                 BorderBrush     = idle,
-                BorderThickness = new System.Windows.Thickness(1),
-                CornerRadius    = new System.Windows.CornerRadius(4),
-                Padding         = new System.Windows.Thickness(6),
-                Margin          = new System.Windows.Thickness(0, 0, 0, 6),
+                BorderThickness = new Thickness(1),
+                CornerRadius    = new CornerRadius(4),
+                Padding         = new Thickness(6),
+                Margin          = new Thickness(0, 0, 0, 6),
                 Cursor          = System.Windows.Input.Cursors.Hand,
                 Child           = content,
             };
@@ -153,17 +153,17 @@ public sealed class ThemeDialog : Window
             {
                 Themes.Apply(t);                                       // instant recolour
                 AppliedThemeName = t.Name;
-                foreach (var r in rows) r.BorderThickness = new System.Windows.Thickness(1);
+                foreach (var r in rows) r.BorderThickness = new Thickness(1);
                 foreach (var r in rows) r.BorderBrush     = idle;
                 row.BorderBrush     = chosen;                          // mark as in use
-                row.BorderThickness = new System.Windows.Thickness(2);
+                row.BorderThickness = new Thickness(2);
             };
 
             // Highlight the theme that is actually in use when the dialog opens.
             if (currentTheme is not null && t.Name == currentTheme)
             {
                 row.BorderBrush     = chosen;
-                row.BorderThickness = new System.Windows.Thickness(2);
+                row.BorderThickness = new Thickness(2);
             }
 
             root.Children.Add(row);
@@ -173,10 +173,10 @@ public sealed class ThemeDialog : Window
         {
             Content             = "Done",
             Width               = 80,
-            HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
+            HorizontalAlignment = HorizontalAlignment.Right,
             IsDefault           = true,
             IsCancel            = true,
-            Margin              = new System.Windows.Thickness(0, 4, 0, 0),
+            Margin              = new Thickness(0, 4, 0, 0),
         };
         root.Children.Add(done);
 
