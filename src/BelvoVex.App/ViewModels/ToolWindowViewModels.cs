@@ -112,11 +112,11 @@ public sealed class MainViewModel : ObservableObject
 
     public MainViewModel()
     {
-        var parser = new Ostn15Transform();
+        var ostn15 = new Ostn15Transform();
         foreach (var candidate in Ostn15Candidates())
-            if (File.Exists(candidate)) { try { parser.Load(candidate); break; } catch { } }
+            if (File.Exists(candidate)) { try { ostn15.Load(candidate); break; } catch { } }
 
-        var converter = new CoordinateConverter(parser);
+        var converter = new CoordinateConverter(ostn15);
         TransformStatus = converter.UsingPreciseTransform
             ? "Coordinate transform: OSTN15 / OSGM15 loaded (survey grade)."
             : "Coordinate transform: approximate Helmert (±~5 m). Add OSTN15 data for survey grade — see README.";
