@@ -10,18 +10,6 @@ using System.Windows.Media;
 using Microsoft.Win32;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
-using XBrushes = PdfSharp.Drawing.XBrushes;
-using XFont = PdfSharp.Drawing.XFont;
-using XGraphics = PdfSharp.Drawing.XGraphics;
-using XMatrix = PdfSharp.Drawing.XMatrix;
-using XPen = PdfSharp.Drawing.XPen;
-using XPens = PdfSharp.Drawing.XPens;
-using XPoint = PdfSharp.Drawing.XPoint;
-using XRect = PdfSharp.Drawing.XRect;
-using XSize = PdfSharp.Drawing.XSize;
-using XSolidBrush = PdfSharp.Drawing.XSolidBrush;
-using XStringFormats = PdfSharp.Drawing.XStringFormats;
-using XUnit = PdfSharp.Drawing.XUnit;
 
 namespace BelvoVex.App.Controls;
 
