@@ -167,8 +167,8 @@ public partial class SheetView : UserControl
         if (down == null || down.IsEditing) return;
         var cell = FindAncestor<DataGridCell>(e.OriginalSource as DependencyObject);
         bool moved = (e.GetPosition(_grid) - _downPos).Length > 4;
-        bool shift = Keyboard.Modifiers != ModifierKeys.None;
-        if (!moved && !shift && ReferenceEquals(cell, down))
+        bool anyModifier = Keyboard.Modifiers != ModifierKeys.None;
+        if (!moved && !anyModifier && ReferenceEquals(cell, down))
             _grid.BeginEdit();   // single click, same cell — edit it outright
     }
 
