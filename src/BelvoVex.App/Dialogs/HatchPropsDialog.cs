@@ -44,8 +44,8 @@ public sealed class HatchPropsDialog : Window
         colCombo.SelectedIndex = ci;
         stack.Children.Add(colCombo);
 
-        var row = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal,
-                                   HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
+        var row = new StackPanel { Orientation = Orientation.Horizontal,
+                                   HorizontalAlignment = HorizontalAlignment.Right,
                                    Margin = new Thickness(0, 16, 0, 0) };
         var apply = new Button { Content = "Apply", Width = 74, IsDefault = true, Margin = new Thickness(0, 0, 6, 0) };
         var del = new Button { Content = "Delete all", Width = 84, Margin = new Thickness(0, 0, 6, 0),

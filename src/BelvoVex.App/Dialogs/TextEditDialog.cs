@@ -43,16 +43,16 @@ public sealed class TextEditDialog : Window
 
         // Style row: Bold / Italic / colour.
         var style = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 8) };
-        _bold = new CheckBox { Content = "Bold", IsChecked = bold, VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new Thickness(0, 0, 12, 0), FontWeight = System.Windows.FontWeights.Bold };
-        _italic = new CheckBox { Content = "Italic", IsChecked = italic, VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new Thickness(0, 0, 12, 0), FontStyle = System.Windows.FontStyles.Italic };
-        var swatch = new System.Windows.Controls.Border
+        _bold = new CheckBox { Content = "Bold", IsChecked = bold, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 12, 0), FontWeight = FontWeights.Bold };
+        _italic = new CheckBox { Content = "Italic", IsChecked = italic, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 12, 0), FontStyle = FontStyles.Italic };
+        var swatch = new Border
         {
             Width = 22, Height = 22, BorderBrush = System.Windows.Media.Brushes.Gray,
             BorderThickness = new Thickness(1), Margin = new Thickness(0, 0, 6, 0),
             Background = _color is uint c0
                 ? new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb((byte)(c0 >> 16), (byte)(c0 >> 8), (byte)c0))
                 : System.Windows.Media.Brushes.Black,
-            VerticalAlignment = System.Windows.VerticalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center,
         };
         var colBtn = new Button { Content = "Colour…", Padding = new Thickness(8, 2, 8, 2) };
         colBtn.Click += (_, _) =>
@@ -68,7 +68,7 @@ public sealed class TextEditDialog : Window
         style.Children.Add(_bold); style.Children.Add(_italic); style.Children.Add(swatch); style.Children.Add(colBtn);
         root.Children.Add(style);
 
-        var bar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right };
+        var bar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
         var ok = new Button { Content = "OK", Width = 72, IsDefault = true, Margin = new Thickness(0, 0, 6, 0) };
         var cancel = new Button { Content = "Cancel", Width = 72, IsCancel = true };
         ok.Click += (_, _) => { DialogResult = true; };
@@ -101,7 +101,7 @@ public static class ScopeDialog
             Text = $"Apply text height {h:0.###} m to:",
             Margin = new Thickness(0, 0, 0, 12),
         });
-        var bar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right };
+        var bar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
 
         Button Mk(string label, TextScope sc, bool enabled)
         {
