@@ -189,13 +189,13 @@ public sealed class PropertiesDialog : Window
                 FontWeight = FontWeights.SemiBold });
             var row = new StackPanel { Orientation = Orientation.Horizontal,
                 Margin = new Thickness(0, 4, 0, 8) };
-            _lz0 = new TextBox { Text = startLevel.Value.ToString("0.###"), Width = 130,
+            _startLevel = new TextBox { Text = startLevel.Value.ToString("0.###"), Width = 130,
                 Margin = new Thickness(0, 0, 6, 0),
                 ToolTip = "Level at the start end" };
-            _lz1 = new TextBox { Text = endLevel.Value.ToString("0.###"), Width = 130,
+            _endLevel = new TextBox { Text = endLevel.Value.ToString("0.###"), Width = 130,
                 ToolTip = "Level at the other end (intermediate vertices interpolate)" };
-            row.Children.Add(_lz0);
-            row.Children.Add(_lz1);
+            row.Children.Add(_startLevel);
+            row.Children.Add(_endLevel);
             panel.Children.Add(row);
         }
 
@@ -265,10 +265,10 @@ public sealed class PropertiesDialog : Window
                 PointNumber = _pnum.Text;
                 PointCode = _pcode?.Text ?? "";
             }
-            if (_lz0 != null && _lz1 != null
-                && (_lz0.Text != startLevel!.Value.ToString("0.###") || _lz1.Text != endLevel!.Value.ToString("0.###"))
-                && double.TryParse(_lz0.Text, out double sz)
-                && double.TryParse(_lz1.Text, out double ez))
+            if (_startLevel != null && _endLevel != null
+                && (_startLevel.Text != startLevel!.Value.ToString("0.###") || _endLevel.Text != endLevel!.Value.ToString("0.###"))
+                && double.TryParse(_startLevel.Text, out double sz)
+                && double.TryParse(_endLevel.Text, out double ez))
             {
                 ApplyLineworkLevels = true;
                 StartLevel = sz;
@@ -289,8 +289,8 @@ public sealed class PropertiesDialog : Window
     private readonly TextBox? _pn;
     private readonly TextBox? _pnum;
     private readonly TextBox? _pcode;
-    private readonly TextBox? _lz0;
-    private readonly TextBox? _lz1;
+    private readonly TextBox? _startLevel;
+    private readonly TextBox? _endLevel;
     private readonly ComboBox _layer;
     private readonly TextBlock _pickInfo;
     private readonly string _currentLayer;
