@@ -10,18 +10,6 @@ using System.Windows.Media;
 using Microsoft.Win32;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
-using XBrushes = PdfSharp.Drawing.XBrushes;
-using XFont = PdfSharp.Drawing.XFont;
-using XGraphics = PdfSharp.Drawing.XGraphics;
-using XMatrix = PdfSharp.Drawing.XMatrix;
-using XPen = PdfSharp.Drawing.XPen;
-using XPens = PdfSharp.Drawing.XPens;
-using XPoint = PdfSharp.Drawing.XPoint;
-using XRect = PdfSharp.Drawing.XRect;
-using XSize = PdfSharp.Drawing.XSize;
-using XSolidBrush = PdfSharp.Drawing.XSolidBrush;
-using XStringFormats = PdfSharp.Drawing.XStringFormats;
-using XUnit = PdfSharp.Drawing.XUnit;
 
 namespace BelvoVex.App.Controls;
 
@@ -112,7 +100,7 @@ public partial class SheetView : UserControl
     {
         string s = "";
         c++;
-        while (c > 0) { int r = (c - 1) % Cols; s = (char)('A' + r) + s; c = (c - 1) / Cols; }
+        while (c > 0) { int r = (c - 1) % 26; s = (char)('A' + r) + s; c = (c - 1) / 26; }
         return s;
     }
 
@@ -179,8 +167,8 @@ public partial class SheetView : UserControl
         if (down == null || down.IsEditing) return;
         var cell = FindAncestor<DataGridCell>(e.OriginalSource as DependencyObject);
         bool moved = (e.GetPosition(_grid) - _downPos).Length > 4;
-        bool shift = Keyboard.Modifiers != ModifierKeys.None;
-        if (!moved && !shift && ReferenceEquals(cell, down))
+        bool anyModifier = Keyboard.Modifiers != ModifierKeys.None;
+        if (!moved && !anyModifier && ReferenceEquals(cell, down))
             _grid.BeginEdit();   // single click, same cell — edit it outright
     }
 
@@ -455,7 +443,7 @@ public partial class SheetView : UserControl
         static int ColIdx(string letters)
         {
             int v = 0;
-            foreach (char ch in letters) { if (ch < 'A' || ch > 'Z') return 0; v = v * Cols + (ch - 'A' + 1); }
+            foreach (char ch in letters) { if (ch < 'A' || ch > 'Z') return 0; v = v * 26 + (ch - 'A' + 1); }
             return v - 1;
         }
 
