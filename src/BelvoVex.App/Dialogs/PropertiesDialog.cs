@@ -189,13 +189,13 @@ public sealed class PropertiesDialog : Window
                 FontWeight = FontWeights.SemiBold });
             var row = new StackPanel { Orientation = Orientation.Horizontal,
                 Margin = new Thickness(0, 4, 0, 8) };
-            _startLevel = new TextBox { Text = startLevel.Value.ToString("0.###"), Width = 130,
+            _startLevelBox = new TextBox { Text = startLevel.Value.ToString("0.###"), Width = 130,
                 Margin = new Thickness(0, 0, 6, 0),
                 ToolTip = "Level at the start end" };
-            _endLevel = new TextBox { Text = endLevel.Value.ToString("0.###"), Width = 130,
+            _endLevelBox = new TextBox { Text = endLevel.Value.ToString("0.###"), Width = 130,
                 ToolTip = "Level at the other end (intermediate vertices interpolate)" };
-            row.Children.Add(_startLevel);
-            row.Children.Add(_endLevel);
+            row.Children.Add(_startLevelBox);
+            row.Children.Add(_endLevelBox);
             panel.Children.Add(row);
         }
 
@@ -265,10 +265,10 @@ public sealed class PropertiesDialog : Window
                 PointNumber = _pnum.Text;
                 PointCode = _pcode?.Text ?? "";
             }
-            if (_startLevel != null && _endLevel != null
-                && (_startLevel.Text != startLevel!.Value.ToString("0.###") || _endLevel.Text != endLevel!.Value.ToString("0.###"))
-                && double.TryParse(_startLevel.Text, out double sz)
-                && double.TryParse(_endLevel.Text, out double ez))
+            if (_startLevelBox != null && _endLevelBox != null
+                && (_startLevelBox.Text != startLevel!.Value.ToString("0.###") || _endLevelBox.Text != endLevel!.Value.ToString("0.###"))
+                && double.TryParse(_startLevelBox.Text, out double sz)
+                && double.TryParse(_endLevelBox.Text, out double ez))
             {
                 ApplyLineworkLevels = true;
                 StartLevel = sz;
@@ -289,8 +289,8 @@ public sealed class PropertiesDialog : Window
     private readonly TextBox? _pn;
     private readonly TextBox? _pnum;
     private readonly TextBox? _pcode;
-    private readonly TextBox? _startLevel;
-    private readonly TextBox? _endLevel;
+    private readonly TextBox? _startLevelBox;
+    private readonly TextBox? _endLevelBox;
     private readonly ComboBox _layer;
     private readonly TextBlock _pickInfo;
     private readonly string _currentLayer;
