@@ -7,7 +7,7 @@ using System.Windows.Controls.Primitives;
 namespace BelvoVex.App
 {
     /// <summary>
-    /// Whole-UI localization. English is the source language: on first use the XAML
+    /// Whole-UI localization. English is the source language: on first use the control
     /// tree is captured as English. Picking another language swaps the captured
     /// control text (via <see cref="Tr"/>); <see cref="IsRightToLeft"/> tells which
     /// languages read right to left. Per-language tables below.
