@@ -100,7 +100,7 @@ public partial class SheetView : UserControl
     {
         string s = "";
         c++;
-        while (c > 0) { int r = (c - 1) % 26; s = (char)('A' + r) + s; c = (c - 1) / 26; }
+        while (c > 0) { int r = (c - 1) % Cols; s = (char)('A' + r) + s; c = (c - 1) / Cols; }
         return s;
     }
 
@@ -443,7 +443,7 @@ public partial class SheetView : UserControl
         static int ColIdx(string letters)
         {
             int v = 0;
-            foreach (char ch in letters) { if (ch < 'A' || ch > 'Z') return 0; v = v * 26 + (ch - 'A' + 1); }
+            foreach (char ch in letters) { if (ch < 'A' || ch > 'Z') return 0; v = v * Cols + (ch - 'A' + 1); }
             return v - 1;
         }
 
