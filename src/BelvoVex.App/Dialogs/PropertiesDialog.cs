@@ -237,7 +237,8 @@ public sealed class PropertiesDialog : Window
                 ChosenLayer = pickedLayer;
             }
             if (_colorPicked) { ApplyColor = true; ChosenColor = _pickedColor; }
-            if (_ht != null && double.TryParse(_ht.Text, out double hv) && hv > 0)
+            if (_ht != null && _ht.Text != (currentHeight?.ToString("0.###") ?? "")
+                && double.TryParse(_ht.Text, out double hv) && hv > 0)
             {
                 ApplyHeight = true;
                 ChosenHeight = hv;
