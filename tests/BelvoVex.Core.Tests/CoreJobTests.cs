@@ -165,6 +165,7 @@ public sealed class CoreJobTests : IDisposable
         string carried = Bearing.FromDms(10, 59, 59.97).ToDms();
         Assert.StartsWith("11°00'", carried);
         Assert.DoesNotContain("60", carried);
+        Assert.StartsWith("0°00'", Bearing.FromDms(359, 59, 59.97).ToDms()); // carries past 360 back to 0
     }
 
     // ---------------------------------------------------------------- alignment and set-out

@@ -29,6 +29,7 @@ public readonly struct Bearing
         // Guard rounding spillover at the seconds-display precision.
         if (Math.Round(sec, decimals) >= 60) { sec = 0; m++; }
         if (m >= 60) { m = 0; d++; }
+        if (d >= 360) d = 0;
         return $"{d}°{m:00}'{sec.ToString("F" + decimals.ToString())}\"";
     }
     public override string ToString() => ToDms(1);
