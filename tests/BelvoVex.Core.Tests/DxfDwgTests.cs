@@ -114,6 +114,20 @@ public sealed class DxfDwgTests : IDisposable
     }
 
     [Fact]
+    public void ConvertFile_WithNoOutputForThisDrawing_ThrowsAndRemovesTheStagingFolder()
+    {
+        string dwg = Path.Combine(_dir, "Real.dwg"), outDir = Path.Combine(_dir, "out");
+        File.WriteAllBytes(dwg, [.. "AC1032"u8, 0, 1, 2]);     // not a stand-in DWG: the converter gives no output
+        Directory.CreateDirectory(outDir);
+        Write("out/Other.dxf", "0|EOF");                         // left by an earlier conversion
+        string[] Staging() => Directory.GetDirectories(Path.GetTempPath(), "belvovex_dwg_in_*");
+        var before = Staging();
+
+        Assert.Throws<InvalidOperationException>(() => new DwgToDxfConverter(ConverterPath()).ConvertFile(dwg, outDir));
+        Assert.Equal(before, Staging());
+    }
+
+    [Fact]
     public void AciColors_MapsIndicesAndBack()
     {
         Assert.Equal(0xFFFF0000u, AciColors.ToArgb(1));

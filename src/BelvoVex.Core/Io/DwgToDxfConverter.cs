@@ -43,23 +43,29 @@ public sealed class DwgToDxfConverter
         string staged = Path.Combine(inputDir, Path.GetFileName(dwgPath));
         File.Copy(dwgPath, staged, overwrite: true);
 
-        RunFolder(inputDir, outputDir, timeoutMs);
-
-        // The converter restores filename case; derive from the input name.
-        string expectedStem = Path.GetFileNameWithoutExtension(dwgPath);
-        string dxf = Path.Combine(outputDir, expectedStem + ".dxf");
-        if (!File.Exists(dxf))
+        try
         {
-            // Fall back: first DXF in the output folder.
-            var any = Directory.GetFiles(outputDir, "*.dxf");
-            if (any.Length == 0) throw new InvalidOperationException(
-                "Conversion produced no DXF output.");
-            dxf = any[0];
-        }
+            RunFolder(inputDir, outputDir, timeoutMs);
 
-        // Best-effort cleanup of the input staging folder.
-        try { Directory.Delete(inputDir, recursive: true); } catch { }
-        return dxf;
+            // The converter restores filename case; derive from the input name.
+            string expectedStem = Path.GetFileNameWithoutExtension(dwgPath);
+            string dxf = Path.Combine(outputDir, expectedStem + ".dxf");
+            if (!File.Exists(dxf))
+            {
+                // Fall back: the DXF of that name in another case (the folder may hold other drawings' DXFs).
+                var any = Directory.GetFiles(outputDir, "*.dxf").Where(f => string.Equals(
+                    Path.GetFileNameWithoutExtension(f), expectedStem, StringComparison.OrdinalIgnoreCase)).ToArray();
+                if (any.Length == 0) throw new InvalidOperationException(
+                    "Conversion produced no DXF output.");
+                dxf = any[0];
+            }
+            return dxf;
+        }
+        finally
+        {
+            // Best-effort cleanup of the input staging folder.
+            try { Directory.Delete(inputDir, recursive: true); } catch { }
+        }
     }
 
     /// <summary>Convert every .dwg in a folder (batch mode — per ODA docs a
