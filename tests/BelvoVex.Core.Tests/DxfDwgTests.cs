@@ -128,6 +128,19 @@ public sealed class DxfDwgTests : IDisposable
     }
 
     [Fact]
+    public void DxfReader_TextReaderFallback_GivesTheInsertColourOnlyToByBlockEntities()
+    {
+        // Block MIX: a by-layer line on Walls and a by-block circle on 0, inserted in colour 3; a by-block point in model space.
+        var m = DxfReader.Read(Write("colours.dxf", "exported by survey kit|0|SECTION|2|BLOCKS|" +
+            "0|BLOCK|2|MIX|10|0|20|0|0|LINE|8|Walls|10|0|20|0|11|1|21|0|0|CIRCLE|8|0|62|0|10|0|20|0|40|1|0|ENDBLK|0|ENDSEC|" +
+            "0|SECTION|2|ENTITIES|0|INSERT|8|Trees|62|3|2|MIX|10|0|20|0|0|POINT|8|Pts|62|0|10|5|20|5|0|ENDSEC|0|EOF"));
+
+        Assert.Null(Assert.Single(m.Lines).Color);
+        Assert.Equal(AciColors.ToArgb(3), Assert.Single(m.Circles).Color);
+        Assert.Null(Assert.Single(m.Points).Color);
+    }
+
+    [Fact]
     public void AciColors_MapsIndicesAndBack()
     {
         Assert.Equal(0xFFFF0000u, AciColors.ToArgb(1));

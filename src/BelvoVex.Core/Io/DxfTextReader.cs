@@ -25,6 +25,7 @@ public static class DxfTextReader
 
         ParseLayers(pairs, m);
         ScanEntities(pairs, m, blocks);
+        foreach (var e in m.AllEntities()) if (e.Color == ByBlock) e.Color = null; // BYBLOCK outside a block
 
         if (!m.Layers.Contains("0")) m.Layers.Add("0");
 
@@ -68,9 +69,13 @@ public static class DxfTextReader
         }
     }
 
+    /// <summary>Marks a BYBLOCK (ACI 0) entity until an INSERT gives it its color; no ARGB color is 0.</summary>
+    private const uint ByBlock = 0u;
+
     /// <summary>
     /// Entity/layer color: true color (DXF 420) wins, else standard ACI (62).
-    /// Unset or an index outside 1..255 (0, 256, negative/off layer) → null, i.e. render with the layer color.
+    /// 0 → <see cref="ByBlock"/>. Unset or another index outside 1..255 (256, negative/off layer) → null,
+    /// i.e. render with the layer color.
     /// </summary>
     private static uint? ColorOf(List<(int code, string value)> body)
     {
@@ -79,7 +84,7 @@ public static class DxfTextReader
                 return 0xFF000000u | ((uint)tc & 0x00FFFFFFu);
         foreach (var (code, val) in body)
             if (code == 62 && int.TryParse(val, NumberStyles.Integer, CultureInfo.InvariantCulture, out var ci))
-                return ci is >= 1 and <= 255 ? AciColors.ToArgb(ci) : null;
+                return ci is >= 1 and <= 255 ? AciColors.ToArgb(ci) : ci == 0 ? ByBlock : null;
         return null;
     }
 
@@ -193,8 +198,8 @@ public static class DxfTextReader
         var rotDeg = D(body, 50);
         var rotRad = rotDeg * Math.PI / 180.0;
 
-        // Block entities on layer "0" take the INSERT's layer, and entities without
-        // their own color take the INSERT's color. Read once, reused per-entity.
+        // Block entities on layer "0" take the INSERT's layer, and BYBLOCK entities
+        // take the INSERT's color. Read once, reused per-entity.
         var insertLayer = S(body, 8);
         var insertColor = ColorOf(body);
 
@@ -209,7 +214,7 @@ public static class DxfTextReader
                 dst.Translate(ix - def.BaseX, iy - def.BaseY);
                 if (Math.Abs(iz) > 1e-9) dst.TranslateZ(iz);
                 if (string.Equals(dst.Layer, "0", StringComparison.Ordinal)) dst.Layer = insertLayer;
-                if (dst.Color is null) dst.Color = insertColor;
+                if (dst.Color == ByBlock) dst.Color = insertColor;
                 m.Add(dst);
             }
         }
